@@ -31,6 +31,8 @@ namespace welviTec
 
         public static App Current;
 
+        public static string base_url = Constants.ApiBaseUrl;
+
         public static int ArtistCount = 0;
 
         public string CultureInfo;

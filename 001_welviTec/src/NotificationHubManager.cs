@@ -16,7 +16,7 @@ namespace welviTec
     /// </summary>
     public class NotificationHubManager
     {
-        private string POST_URL = "https://www.rennozo.example/api/nh";
+        private string POST_URL = App.base_url + "/api/nh";
 
         /// <summary>
         /// Gets or creates a registration id, then PUTs the device details to it. Every exception

@@ -120,7 +120,7 @@ namespace welviTec.View
                         // The page sends this web login for extra streaming-account permission;
                         // its redirect target has to match what the app watches for, or no
                         // AuthUpdateResult is ever sent and the modal stays open.
-                        var authUri = "https://www.rennozo.example/api/Account/ExternalLogin?provider=Spotify" +
+                        var authUri = App.base_url + "/api/Account/ExternalLogin?provider=Spotify" +
                                   "&response_type=token&client_id=" + "welviTec" +
                                   "&redirect_uri=" + "signedin://authupdatecomplete.html";
 

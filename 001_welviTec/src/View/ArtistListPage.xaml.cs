@@ -185,7 +185,7 @@ namespace welviTec.View
                 else
                 {
                     // convert json
-                    UserArtistCount ObjectAfterConversion = JsonConvert.DeserializeObject<UserArtistCount>(json);
+                    NewUserArtistsResult ObjectAfterConversion = JsonConvert.DeserializeObject<NewUserArtistsResult>(json);
 
                     // get added artist count
                     int artistsAddedCount = ObjectAfterConversion.TotalArtists - previousActiveArtistCount;

@@ -60,7 +60,7 @@ namespace welviTec.View
                 // once. A later tap subscribes again.
                 MessagingCenter.Unsubscribe<FeedbackPageViewModel>(this, "FeedbackSent");
                 Navigation.PopAsync();
-                DisplayAlert(Resources.AppResources.Success, Resources.AppResources.FeedbackSuccessMsg, Resources.AppResources.OK);
+                DisplayAlert(welviTec.Resources.AppResources.Success, welviTec.Resources.AppResources.FeedbackSuccessMsg, welviTec.Resources.AppResources.OK);
             });
         }
 
@@ -71,7 +71,7 @@ namespace welviTec.View
             MessagingCenter.Subscribe<DeleteAccountPageViewModel>(this, "DeletionRequestSent", (sender) => {
                 MessagingCenter.Unsubscribe<DeleteAccountPageViewModel>(this, "DeletionRequestSent");
                 Navigation.PopAsync();
-                DisplayAlert(Resources.AppResources.DeletionRequestSuccessHeading, Resources.AppResources.DeletionRequestSuccessMsg, Resources.AppResources.OK);
+                DisplayAlert(welviTec.Resources.AppResources.DeletionRequestSuccessHeading, welviTec.Resources.AppResources.DeletionRequestSuccessMsg, welviTec.Resources.AppResources.OK);
             });
         }
 

@@ -22,7 +22,7 @@ namespace welviTec.View
         /// </summary>
         public void OnLogInClicked(object o, EventArgs e)
         { 
-            WebViewPage pageWeb = new WebViewPage("https://www.rennozo.example/api/Account/ExternalLogin?provider=Spotify&response_type=token&client_id=YOUR_CLIENT_ID&redirect_uri=signedin://authcomplete.html");
+            WebViewPage pageWeb = new WebViewPage(App.base_url + "/api/Account/ExternalLogin?provider=Spotify&response_type=token&client_id=YOUR_CLIENT_ID&redirect_uri=signedin://authcomplete.html");
             // Pushed modally, so the web page covers this page until it is popped.
             Navigation.PushModalAsync(pageWeb); 
         }

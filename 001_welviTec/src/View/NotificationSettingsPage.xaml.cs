@@ -35,11 +35,11 @@ namespace welviTec.View
             ViewModel.NotificationSettingsPageViewModel senderModel = (ViewModel.NotificationSettingsPageViewModel)sender;
             if (e.PropertyName == "SettingsUpdated" && senderModel.SettingsUpdated)
             {
-                await DisplayAlert(Resources.AppResources.Success, Resources.AppResources.NotificationSettingsUpdateSuccessMsg, Resources.AppResources.OK);
+                await DisplayAlert(welviTec.Resources.AppResources.Success, welviTec.Resources.AppResources.NotificationSettingsUpdateSuccessMsg, welviTec.Resources.AppResources.OK);
             }
             else if (e.PropertyName == "UpdateError" && senderModel.UpdateError)
             {
-                await DisplayAlert(Resources.AppResources.Error, Resources.AppResources.NotificationSettingsUpdateErrorMsg, Resources.AppResources.OK);
+                await DisplayAlert(welviTec.Resources.AppResources.Error, welviTec.Resources.AppResources.NotificationSettingsUpdateErrorMsg, welviTec.Resources.AppResources.OK);
             }
         }
 

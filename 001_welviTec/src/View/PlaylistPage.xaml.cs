@@ -5,6 +5,7 @@ using Xamarin.Forms.Xaml;
 using welviTec.ViewModel;
 using welviTec.Model;
 using welviTec.Resources;
+using Plugin.Connectivity;
 
 namespace welviTec.View
 {
@@ -23,6 +24,12 @@ namespace welviTec.View
 
 		public async void OnCreateNewClicked(object o, EventArgs e)
         {
+			if (!CrossConnectivity.Current.IsConnected)
+			{
+				await DisplayAlert(AppResources.Error, AppResources.InsufficientBandwidthErr, AppResources.OK);
+				return;
+			}
+
 			bool action;
 
 			// The prompt text differs depending on whether a linked playlist already exists, but

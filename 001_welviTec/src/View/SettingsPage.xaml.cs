@@ -6,6 +6,7 @@ using TranslateExtension = welviTec.Resources.TranslateExtension;
 
 namespace welviTec.View
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SettingsPage : ContentPage
     {
         static readonly Color AccentColor = Color.FromHex("#7291A3");
@@ -23,11 +24,38 @@ namespace welviTec.View
         /// <summary>
         /// Null until a SettingsViewModel is set as BindingContext; every use must tolerate that.
         /// </summary>
-        SettingsViewModel viewModel => BindingContext as SettingsViewModel;
+        SettingsPageViewModel viewModel => BindingContext as SettingsPageViewModel;
 
         public SettingsPage()
         {
             InitializeComponent();
+            BindingContext = new SettingsPageViewModel();
+        }
+
+        public SettingsPage(bool newUser)
+        {
+            InitializeComponent();
+            BindingContext = new SettingsPageViewModel(newUser);
+        }
+
+        async void OnNotificationSettingsTapped(object sender, System.EventArgs e)
+        {
+            await Navigation.PushAsync(new NotificationSettingsPage());
+        }
+
+        async void OnNewReleaseSettingsTapped(object sender, System.EventArgs e)
+        {
+            await Navigation.PushAsync(new NewReleaseSettingsPage());
+        }
+
+        /// <summary>
+        /// Hides the "account connected" panel (NewUserInd stays true for the setup texts) and
+        /// shows the settings.
+        /// </summary>
+        void OnContinueButtonClicked(object sender, System.EventArgs e)
+        {
+            newUserGrid.IsVisible = false;
+            viewModel.SettingsVisible = true;
         }
 
         /// <summary>

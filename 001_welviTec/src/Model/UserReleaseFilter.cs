@@ -1,0 +1,7 @@
+namespace welviTec.Model
+{
+    public class UserReleaseFilter
+    {
+        public string FilterText { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace welviTec.ViewModel
+{
+    public class NoInternetPageViewModel : BaseViewModel
+    {
+    }
+}

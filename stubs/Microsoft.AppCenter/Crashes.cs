@@ -1,0 +1,7 @@
+// Stands in for Microsoft.AppCenter.Crashes: only named as a service in AppCenter.Start.
+namespace Microsoft.AppCenter.Crashes
+{
+    public static class Crashes
+    {
+    }
+}
