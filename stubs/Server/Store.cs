@@ -226,6 +226,10 @@ public static class Store
             Follow(u, Imported(u));
             u.Config.NewUser = false;
             u.ImportAt = null;
+            if (u.Config.AddToPlaylist == true)
+            {
+                CreatePlaylist(u);
+            }
             Dirty = true;
         }
     }

@@ -22,6 +22,8 @@ namespace welviTec.View
 		public FestivalChartPage ()
 		{
 			InitializeComponent ();
+            festivalsListView.ItemTemplate = new DataTemplate(LoadDataTemplate);
+            filterArtistResultListView.ItemTemplate = CreateArtistResultItemTemplate();
             vm = new FestivalChartPageViewModel();
             BindingContext = vm;
             festivalsListView.ItemTapped += (object sender, ItemTappedEventArgs args) =>

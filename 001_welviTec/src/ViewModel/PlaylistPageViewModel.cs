@@ -47,9 +47,9 @@ namespace welviTec.ViewModel
                     return "";
 
                 if (PlaylistInfo.NumberOfTracks == 1)
-                    return AppResources.PlaylistNumberOfTracksSingle;
+                    return AppResources.TrackSingle;
 
-                return string.Format(AppResources.PlaylistNumberOfTracks, PlaylistInfo.NumberOfTracks);
+                return string.Format(AppResources.Tracks, PlaylistInfo.NumberOfTracks);
             }
         }
 
