@@ -1,5 +1,6 @@
 using welviTec.DeviceInterfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(welviTec.Droid.BuildNumberImplementation))]
 namespace welviTec.Droid
 {
     public class BuildNumberImplementation: IBuildNumber

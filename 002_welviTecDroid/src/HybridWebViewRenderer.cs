@@ -5,6 +5,7 @@ using welviTec.Droid;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(HybridWebView), typeof(HybridWebViewRenderer))]
 namespace welviTec.Droid
 {
     public class HybridWebViewRenderer : WebViewRenderer

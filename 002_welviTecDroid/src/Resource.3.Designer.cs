@@ -6,7 +6,6 @@ namespace welviTec.Droid {
 	/// <summary>
 	///  Auto-generated wrapper class to make access to the Android resources easier.
 	/// </summary>
-	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.1.111")]
 	public partial class Resource {
 		public partial class Color {
 			

@@ -3,7 +3,6 @@
 namespace welviTec.Droid {
 	
 	
-	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.1.111")]
 	public partial class Resource {
 		public partial class Style {
 			static Style() {

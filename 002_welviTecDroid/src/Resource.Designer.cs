@@ -13,6 +13,12 @@ namespace welviTec.Droid {
         static Resource() {
             global::Android.Runtime.ResourceIdManager.UpdateIdValues();
         }
+
+        public partial class Drawable {
+
+            // aapt resource value: 0x7f02000a
+            public const int icon = 2130837514;
+        }
     }
 }
 #pragma warning restore 1591

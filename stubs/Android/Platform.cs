@@ -18,6 +18,14 @@ namespace Xamarin.Forms.Platform.Android
             Application.SetCurrentApplication(application);
             this.application = application;
             application.NavigationProxy.Inner = Phone.Modals;
+            Phone.Modals.Clear();
+            application.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == "MainPage")
+                {
+                    Phone.Modals.Clear();
+                }
+            };
         }
 
         protected override void OnStart()

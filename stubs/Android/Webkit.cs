@@ -152,6 +152,10 @@ namespace Android.Webkit
             {
                 Show(id, url, "", ex.Message);
             }
+            catch (Exception ex)
+            {
+                Phone.Crash(ex);
+            }
         }
 
         void Show(int id, string url, string html, string error)

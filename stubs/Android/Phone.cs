@@ -1,0 +1,737 @@
+// Stands in for the Android device itself: its main thread, its settings, its screen (the shown page's text written to standard output) and the hands of its user.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Threading.Tasks;
+using Android.App;
+using Android.Content;
+using Plugin.Connectivity;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
+using AView = Android.Views.View;
+using AWebView = Android.Webkit.WebView;
+
+namespace Android.StandIn
+{
+    public static class Phone
+    {
+        public const double ScreenWidth = 360, ScreenHeight = 640;
+
+        static readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+        static readonly Thread main = new Thread(Loop) { IsBackground = true, Name = "main" };
+        static readonly List<object> dialogs = new List<object>();
+        static readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
+        static readonly Dictionary<System.Type, MethodInfo> paints = new Dictionary<System.Type, MethodInfo>();
+        static readonly HashSet<View> painted = new HashSet<View>();
+        static List<Page> attached = new List<Page>();
+        static FormsAppCompatActivity activity;
+        static string shown, failure;
+
+        internal static readonly object Dialogs = new object();
+        internal static readonly HashSet<string> Granted = new HashSet<string>();
+        internal static readonly ModalNavigation Modals = new ModalNavigation();
+
+        static Phone()
+        {
+            main.Start();
+        }
+
+        // The app's files folder (Context.FilesDir).
+        public static string DataFolder { get; set; } = Environment.GetEnvironmentVariable("DEVICE_DATA") ?? Path.Combine(Environment.CurrentDirectory, "device-data");
+
+        // How the user answers the permission dialog.
+        public static bool AllowPermissions { get; set; } = true;
+
+        public static bool Online
+        {
+            get { return CrossConnectivity.Current.IsConnected; }
+            set { Run(() => ((ConnectivityImplementation)CrossConnectivity.Current).IsConnected = value); }
+        }
+
+        public static List<Uri> OpenedUris { get; } = new List<Uri>();
+
+        // What went wrong on the main thread: unhandled exceptions, failed renderers and paints.
+        public static List<Exception> Errors { get; } = new List<Exception>();
+
+        public static IList<Notification> Notifications
+        {
+            get { lock (NotificationManager.Device.Shown) return NotificationManager.Device.Shown.Values.ToList(); }
+        }
+
+        public static string Screen => Run(() => Refresh().Text);
+
+        public static Page CurrentPage => Run(() => Innermost(Root()));
+
+        internal static bool IsMainThread => Thread.CurrentThread == main;
+
+        // Android starts the activity: OnCreate, OnStart and OnResume on the main thread.
+        public static T Launch<T>(Intent intent = null) where T : FormsAppCompatActivity, new()
+        {
+            return Run(() =>
+            {
+                var started = new T { Intent = intent ?? new Intent(Android.App.Application.Context, typeof(T)) };
+                activity = started;
+                started.Create(null);
+                started.Start();
+                started.Resume();
+                return started;
+            });
+        }
+
+        public static void Close()
+        {
+            Run(() =>
+            {
+                activity?.Finish();
+                activity = null;
+                Refresh();
+            });
+        }
+
+        public static void Run(Action action)
+        {
+            Run<object>(() =>
+            {
+                action();
+                return null;
+            });
+        }
+
+        public static T Run<T>(Func<T> func)
+        {
+            return IsMainThread ? func() : OnMainThread(func).GetAwaiter().GetResult();
+        }
+
+        public static void WaitUntil(Func<bool> condition, int timeoutMs = 15000)
+        {
+            var end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
+            while (!Run(condition))
+            {
+                if (DateTime.UtcNow > end)
+                {
+                    throw new TimeoutException("Still waiting. The screen shows:\n" + Screen);
+                }
+                Thread.Sleep(20);
+            }
+        }
+
+        public static void WaitFor(string text, int timeoutMs = 15000)
+        {
+            WaitUntil(() => Refresh().Text.Contains(text), timeoutMs);
+        }
+
+        // The visible element whose text, placeholder, title, x:Name or AutomationId is the given one.
+        public static Element Find(string target)
+        {
+            return Run(() => Match(Refresh(), target));
+        }
+
+        public static void Tap(string target)
+        {
+            Run(() =>
+            {
+                var walk = Refresh();
+                var dialog = TopDialog();
+                if (dialog != null)
+                {
+                    Answer(dialog, target);
+                    return;
+                }
+                if (target == "←" && walk.Bar != null)
+                {
+                    walk.Bar.PopAsync();
+                    return;
+                }
+                if (target == "≡" && walk.Bar?.Parent is FlyoutPage flyout)
+                {
+                    flyout.IsPresented = !flyout.IsPresented;
+                    return;
+                }
+                foreach (var web in walk.WebViews)
+                {
+                    var link = web.Links.FirstOrDefault(l => Same(l.Key, target));
+                    if (link.Key != null)
+                    {
+                        web.Click(link.Value);
+                        return;
+                    }
+                }
+                Tap(Match(walk, target) ?? throw NotShown(target, walk));
+            });
+        }
+
+        public static void Tap(Element element)
+        {
+            Run(() =>
+            {
+                if (element is Button button)
+                {
+                    if (button.IsEnabled)
+                    {
+                        button.SendClicked();
+                    }
+                    return;
+                }
+                if (element is Switch toggle)
+                {
+                    toggle.IsToggled = !toggle.IsToggled;
+                    return;
+                }
+                for (var e = element; e != null && !(e is Page); e = e.Parent)
+                {
+                    var taps = (e as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
+                    if (taps?.Count > 0)
+                    {
+                        taps.ForEach(t => t.SendTapped((View)e));
+                        return;
+                    }
+                    if (e is Cell cell && cell.Parent is ListView list)
+                    {
+                        var items = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+                        for (var group = 0; list.IsGroupingEnabled && group < items.Count; group++)
+                        {
+                            var index = items.GetGroup(group).IndexOf(cell);
+                            if (index >= 0)
+                            {
+                                list.NotifyRowTapped(group, index, cell);
+                            }
+                        }
+                        if (!list.IsGroupingEnabled)
+                        {
+                            list.NotifyRowTapped(items.IndexOf(cell), cell);
+                        }
+                        return;
+                    }
+                }
+                throw new InvalidOperationException("Nothing answers a tap on " + element);
+            });
+        }
+
+        public static void Type(string target, string text, bool pressEnter = false)
+        {
+            Run(() =>
+            {
+                var walk = Refresh();
+                var input = Match(walk, target) as InputView ?? throw NotShown(target, walk);
+                input.Text = text;
+                if (pressEnter && input is Entry entry)
+                {
+                    entry.SendCompleted();
+                }
+            });
+        }
+
+        public static void Toggle(string target, bool on)
+        {
+            Run(() =>
+            {
+                var walk = Refresh();
+                (Match(walk, target) as Switch ?? throw NotShown(target, walk)).IsToggled = on;
+            });
+        }
+
+        public static void Pick(string target, string item)
+        {
+            Run(() =>
+            {
+                var walk = Refresh();
+                var picker = Match(walk, target) as Picker ?? throw NotShown(target, walk);
+                var index = picker.Items.ToList().FindIndex(i => Same(i, item));
+                picker.SelectedIndex = index >= 0 ? index : throw NotShown(item, walk);
+            });
+        }
+
+        public static void PullToRefresh(string target = null)
+        {
+            Run(() =>
+            {
+                var walk = Refresh();
+                var list = target == null ? walk.Elements.OfType<ListView>().FirstOrDefault(l => l.IsPullToRefreshEnabled) : Match(walk, target) as ListView;
+                (list ?? throw NotShown(target ?? "a list", walk)).BeginRefresh();
+            });
+        }
+
+        // The back button: closes a dialog, then asks the page, then pops a modal page, then leaves the app.
+        public static void Back()
+        {
+            Run(() =>
+            {
+                switch (TopDialog())
+                {
+                    case AlertArguments alert: alert.SetResult(false); return;
+                    case ActionSheetArguments sheet: sheet.SetResult(null); return;
+                }
+                var root = Root();
+                if (root == null || root.SendBackButtonPressed())
+                {
+                    return;
+                }
+                if (Modals.ModalStack.Count > 0)
+                {
+                    activity.Application.NavigationProxy.PopModalAsync();
+                    return;
+                }
+                Close();
+            });
+        }
+
+        internal static void Post(Action action)
+        {
+            queue.Add(action);
+        }
+
+        internal static Task<T> OnMainThread<T>(Func<T> func)
+        {
+            var result = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+            Post(() =>
+            {
+                try
+                {
+                    result.SetResult(func());
+                }
+                catch (Exception ex)
+                {
+                    result.SetException(ex);
+                }
+            });
+            return result.Task;
+        }
+
+        internal static async void StartTimer(TimeSpan interval, Func<bool> callback)
+        {
+            do
+            {
+                await Task.Delay(interval).ConfigureAwait(false);
+            }
+            while (await OnMainThread(() => Guard(callback)));
+        }
+
+        internal static void OpenUri(Uri uri)
+        {
+            if (uri.Scheme != "http" && uri.Scheme != "https")
+            {
+                throw new ActivityNotFoundException("No Activity found to handle Intent { act=android.intent.action.VIEW dat=" + uri + " }");
+            }
+            lock (OpenedUris)
+            {
+                OpenedUris.Add(uri);
+            }
+            Print("browser opened " + uri);
+        }
+
+        internal static void Open(object dialog)
+        {
+            lock (dialogs)
+            {
+                dialogs.Add(dialog);
+            }
+        }
+
+        internal static void Print(string message)
+        {
+            Console.WriteLine("device: " + message);
+        }
+
+        internal static void Crash(Exception ex)
+        {
+            lock (Errors)
+            {
+                Errors.Add(ex);
+            }
+            Console.Error.WriteLine("device: the app failed on the main thread: " + ex);
+        }
+
+        static bool Guard(Func<bool> callback)
+        {
+            try
+            {
+                return callback();
+            }
+            catch (Exception ex)
+            {
+                Crash(ex);
+                return false;
+            }
+        }
+
+        static void Loop()
+        {
+            SynchronizationContext.SetSynchronizationContext(new MainContext());
+            while (true)
+            {
+                if (queue.TryTake(out var action, 100))
+                {
+                    try
+                    {
+                        action();
+                    }
+                    catch (Exception ex)
+                    {
+                        Crash(ex);
+                    }
+                    if (queue.Count > 0)
+                    {
+                        continue;
+                    }
+                }
+                try
+                {
+                    Refresh();
+                }
+                catch (Exception ex) when (ex.Message != failure)
+                {
+                    failure = ex.Message;
+                    Console.Error.WriteLine("device: screen not drawn: " + ex.Message);
+                }
+            }
+        }
+
+        static Page Root()
+        {
+            return activity == null ? null : Modals.Top ?? activity.Application?.MainPage;
+        }
+
+        static Page Innermost(Page page)
+        {
+            while (page is FlyoutPage || page is IPageContainer<Page>)
+            {
+                page = page is FlyoutPage flyout ? flyout.Detail : ((IPageContainer<Page>)page).CurrentPage;
+            }
+            return page;
+        }
+
+        static void Attach(Page page, List<Page> pages)
+        {
+            if (page == null)
+            {
+                return;
+            }
+            pages.Add(page);
+            if (page is FlyoutPage flyout)
+            {
+                Attach(flyout.Flyout, pages);
+                Attach(flyout.Detail, pages);
+            }
+            else if (page is IPageContainer<Page> container)
+            {
+                Attach(container.CurrentPage, pages);
+            }
+        }
+
+        // Shows the current page: its pages appear, its elements get their renderers, its canvases paint, and its text is printed when it changed.
+        static Walk Refresh()
+        {
+            var root = Root();
+            var pages = new List<Page>();
+            Attach(root, pages);
+            attached.Except(pages).ToList().ForEach(p => p.SendDisappearing());
+            var appearing = pages.Except(attached).ToList();
+            attached = pages;
+            if (appearing.Count > 0)
+            {
+                painted.Clear();
+            }
+            appearing.ForEach(p => p.SendAppearing());
+
+            var walk = new Walk();
+            walk.Lines.Add("---- " + (Innermost(root)?.GetType().Name ?? "home screen") + " ----");
+            Visit(root, walk);
+            root?.Layout(new Rectangle(0, 0, ScreenWidth, ScreenHeight));
+            foreach (var canvas in walk.Canvases.Where(painted.Add))
+            {
+                try
+                {
+                    paints[canvas.GetType()].Invoke(canvas, null);
+                }
+                catch (TargetInvocationException ex)
+                {
+                    Crash(ex.InnerException);
+                }
+            }
+            switch (TopDialog())
+            {
+                case AlertArguments alert:
+                    walk.Lines.AddRange(new[] { "+-- " + alert.Title, "| " + alert.Message, "| " + (alert.Cancel == null ? "" : "[" + alert.Cancel + "] ") + (alert.Accept == null ? "" : "[" + alert.Accept + "]") });
+                    break;
+                case ActionSheetArguments sheet:
+                    walk.Lines.Add("+-- " + sheet.Title);
+                    walk.Lines.AddRange(sheet.Buttons.Append(sheet.Destruction).Append(sheet.Cancel).Where(b => b != null).Select(b => "| [" + b + "]"));
+                    break;
+            }
+            if (walk.Text != shown)
+            {
+                shown = walk.Text;
+                Console.WriteLine(shown);
+            }
+            return walk;
+        }
+
+        static void Visit(Element element, Walk walk)
+        {
+            if (element == null || element is VisualElement hidden && !hidden.IsVisible)
+            {
+                return;
+            }
+            walk.Elements.Add(element);
+            if (element is VisualElement visual)
+            {
+                visual.IsPlatformEnabled = true;
+                var renderer = renderers.GetValue(visual, CreateRenderer);
+                if (PaintMethod(visual.GetType()) != null)
+                {
+                    walk.Canvases.Add((View)visual);
+                }
+                if (renderer is WebViewRenderer web && web.Control != null)
+                {
+                    walk.WebViews.Add(web.Control);
+                    walk.Lines.Add("web: " + (web.Control.Title ?? "loading"));
+                    walk.Lines.AddRange(web.Control.Links.Select(l => "[" + l.Key + "]"));
+                }
+            }
+            var text = Text(element);
+            if (!string.IsNullOrWhiteSpace(text))
+            {
+                (walk.Row ?? walk.Lines).Add(text.Replace('\n', ' ').Trim());
+            }
+            switch (element)
+            {
+                case FlyoutPage flyout:
+                    ((IFlyoutPageController)flyout).FlyoutBounds = new Rectangle(0, 0, ScreenWidth * 0.8, ScreenHeight);
+                    ((IFlyoutPageController)flyout).DetailBounds = new Rectangle(0, 0, ScreenWidth, ScreenHeight);
+                    Visit(flyout.IsPresented ? flyout.Flyout : null, walk);
+                    Visit(flyout.Detail, walk);
+                    break;
+                case NavigationPage navigation when navigation.CurrentPage != null:
+                    if (NavigationPage.GetHasNavigationBar(navigation.CurrentPage))
+                    {
+                        walk.Bar = navigation;
+                        var toolbar = (renderers.GetValue(navigation, CreateRenderer) as Views.ViewGroup)?.Children.OfType<AndroidX.AppCompat.Widget.Toolbar>().FirstOrDefault();
+                        walk.Lines.Add((navigation.CurrentPage.Navigation.NavigationStack.Count > 1 ? "[←] " : navigation.Parent is FlyoutPage ? "[≡] " : "") + navigation.CurrentPage.Title + (toolbar?.Background == null ? "" : "  (toolbar " + toolbar.Background + ")"));
+                    }
+                    Visit(navigation.CurrentPage, walk);
+                    break;
+                case IPageContainer<Page> container:
+                    Visit(container.CurrentPage, walk);
+                    break;
+                case ListView list:
+                    var items = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+                    for (var group = 0; list.IsGroupingEnabled && group < items.Count; group++)
+                    {
+                        Row(items.GetGroup(group).HeaderContent, "# ", walk);
+                        items.GetGroup(group).ToList().ForEach(cell => Row(cell, "- ", walk));
+                    }
+                    if (!list.IsGroupingEnabled)
+                    {
+                        items.ToList().ForEach(cell => Row(cell, "- ", walk));
+                    }
+                    break;
+                case ViewCell cell:
+                    Visit(cell.View, walk);
+                    break;
+                default:
+                    ((IElementController)element).LogicalChildren.ToList().ForEach(child => Visit(child, walk));
+                    break;
+            }
+        }
+
+        static void Row(Cell cell, string mark, Walk walk)
+        {
+            var outer = walk.Row;
+            walk.Row = new List<string>();
+            Visit(cell, walk);
+            if (cell is ViewCell viewCell && viewCell.View != null)
+            {
+                var height = cell.Height > 0 ? cell.Height : viewCell.View.Measure(ScreenWidth, double.PositiveInfinity, MeasureFlags.IncludeMargins).Request.Height;
+                viewCell.View.Layout(new Rectangle(0, 0, ScreenWidth, height));
+            }
+            if (walk.Row.Count > 0)
+            {
+                walk.Lines.Add(mark + string.Join(" | ", walk.Row));
+            }
+            walk.Row = outer;
+        }
+
+        static string Text(Element element)
+        {
+            switch (element)
+            {
+                case Label label: return Transform(label.FormattedText?.ToString() ?? label.Text, label.TextTransform);
+                case Button button: return "[" + Transform(button.Text, button.TextTransform) + "]" + (button.IsEnabled ? "" : " (disabled)");
+                case Entry entry: return "<" + (string.IsNullOrEmpty(entry.Text) ? entry.Placeholder : entry.IsPassword ? new string('*', entry.Text.Length) : entry.Text) + ">";
+                case Editor editor: return "<" + (string.IsNullOrEmpty(editor.Text) ? editor.Placeholder : editor.Text) + ">";
+                case Switch toggle: return toggle.IsToggled ? "(on)" : "(off)";
+                case Picker picker: return "<" + (picker.SelectedIndex >= 0 ? picker.Items[picker.SelectedIndex] : picker.Title) + " v>";
+                case ActivityIndicator indicator: return indicator.IsRunning ? "(busy)" : null;
+                case TextCell cell: return string.IsNullOrEmpty(cell.Detail) ? cell.Text : cell.Text + " / " + cell.Detail;
+                default: return null;
+            }
+        }
+
+        static string Transform(string text, TextTransform transform)
+        {
+            return transform == TextTransform.Uppercase ? text?.ToUpperInvariant() : transform == TextTransform.Lowercase ? text?.ToLowerInvariant() : text;
+        }
+
+        static Element Match(Walk walk, string target)
+        {
+            string Raw(Element e) => e is Label l ? l.FormattedText?.ToString() ?? l.Text : e is Button b ? b.Text : e is Picker p ? p.Title : e is TextCell c ? c.Text : null;
+            return walk.Elements.FirstOrDefault(e => e.StyleId == target || e.AutomationId == target || Same(Raw(e), target)
+                    || e is Entry entry && Same(entry.Placeholder, target) || e is Editor editor && Same(editor.Placeholder, target) || e is InputView input && Same(input.Text, target))
+                ?? walk.Elements.Select(e => NameScope.GetNameScope(e)?.FindByName(target) as Element).FirstOrDefault(walk.Elements.Contains);
+        }
+
+        static bool Same(string text, string target)
+        {
+            return text != null && string.Equals(text.Trim(), target?.Trim(), StringComparison.OrdinalIgnoreCase);
+        }
+
+        static Exception NotShown(string target, Walk walk)
+        {
+            return new InvalidOperationException("'" + target + "' is not on the screen:\n" + walk.Text);
+        }
+
+        static IVisualElementRenderer CreateRenderer(VisualElement element)
+        {
+            try
+            {
+                var renderer = Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(element, activity);
+                renderer?.SetElement(element);
+                return renderer;
+            }
+            catch (Exception ex)
+            {
+                Crash(ex);
+                return null;
+            }
+        }
+
+        static MethodInfo PaintMethod(System.Type type)
+        {
+            if (!paints.TryGetValue(type, out var paint))
+            {
+                for (var t = type; t != null && paint == null; t = t.BaseType)
+                {
+                    paint = t.FullName == "SkiaSharp.Views.Forms.SKCanvasView" ? t.GetMethod("Paint", System.Type.EmptyTypes) : null;
+                }
+                paints[type] = paint;
+            }
+            return paint;
+        }
+
+        static object TopDialog()
+        {
+            lock (dialogs)
+            {
+                dialogs.RemoveAll(d => (d as AlertArguments)?.Result.Task.IsCompleted ?? ((ActionSheetArguments)d).Result.Task.IsCompleted);
+                return dialogs.LastOrDefault();
+            }
+        }
+
+        static void Answer(object dialog, string button)
+        {
+            if (dialog is AlertArguments alert && (Same(alert.Accept, button) || Same(alert.Cancel, button)))
+            {
+                alert.SetResult(Same(alert.Accept, button));
+                return;
+            }
+            var sheet = dialog as ActionSheetArguments;
+            var chosen = sheet?.Buttons.Append(sheet.Destruction).Append(sheet.Cancel).FirstOrDefault(b => Same(b, button));
+            if (chosen == null)
+            {
+                throw new InvalidOperationException("'" + button + "' is not a button of the open dialog:\n" + Screen);
+            }
+            sheet.SetResult(chosen);
+        }
+
+        class Walk
+        {
+            public readonly List<string> Lines = new List<string>();
+            public readonly List<Element> Elements = new List<Element>();
+            public readonly List<View> Canvases = new List<View>();
+            public readonly List<AWebView> WebViews = new List<AWebView>();
+            public NavigationPage Bar;
+            public List<string> Row;
+
+            public string Text => string.Join(Environment.NewLine, Lines);
+        }
+
+        class MainContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) => Phone.Post(() => d(state));
+
+            public override void Send(SendOrPostCallback d, object state) => Run(() => d(state));
+
+            public override SynchronizationContext CreateCopy() => this;
+        }
+    }
+
+    // The Android platform's modal stack: the pages pushed over the app's main page.
+    class ModalNavigation : INavigation
+    {
+        readonly List<Page> pages = new List<Page>();
+
+        public IReadOnlyList<Page> ModalStack
+        {
+            get { lock (pages) return pages.ToList(); }
+        }
+
+        public IReadOnlyList<Page> NavigationStack => new List<Page>();
+
+        internal Page Top
+        {
+            get { lock (pages) return pages.LastOrDefault(); }
+        }
+
+        internal void Clear()
+        {
+            lock (pages)
+            {
+                pages.Clear();
+            }
+        }
+
+        public Task PushModalAsync(Page page) => PushModalAsync(page, true);
+
+        public Task PushModalAsync(Page page, bool animated)
+        {
+            lock (pages)
+            {
+                pages.Add(page);
+            }
+            return Task.CompletedTask;
+        }
+
+        public Task<Page> PopModalAsync() => PopModalAsync(true);
+
+        public Task<Page> PopModalAsync(bool animated)
+        {
+            lock (pages)
+            {
+                if (pages.Count == 0)
+                {
+                    return Task.FromException<Page>(new InvalidOperationException("Can't pop modal without any modals pushed"));
+                }
+                var page = pages[pages.Count - 1];
+                pages.RemoveAt(pages.Count - 1);
+                return Task.FromResult(page);
+            }
+        }
+
+        public void InsertPageBefore(Page page, Page before) => throw Unsupported();
+        public void RemovePage(Page page) => throw Unsupported();
+        public Task<Page> PopAsync() => throw Unsupported();
+        public Task<Page> PopAsync(bool animated) => throw Unsupported();
+        public Task PopToRootAsync() => throw Unsupported();
+        public Task PopToRootAsync(bool animated) => throw Unsupported();
+        public Task PushAsync(Page page) => throw Unsupported();
+        public Task PushAsync(Page page, bool animated) => throw Unsupported();
+
+        static Exception Unsupported() => new InvalidOperationException("PushAsync is not supported globally on Android, please use a NavigationPage.");
+    }
+}
