@@ -118,11 +118,9 @@ namespace Android.App
 
     public class PendingIntent : Java.Lang.Object
     {
-        public Intent Intent { get; private set; }
-
         public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
         {
-            return new PendingIntent { Intent = intent };
+            return new PendingIntent();
         }
     }
 
@@ -152,9 +150,6 @@ namespace Android.App
         public string ChannelId { get; private set; }
         public string Title { get; private set; }
         public string Text { get; private set; }
-        public int SmallIcon { get; private set; }
-        public bool AutoCancel { get; private set; }
-        public PendingIntent ContentIntent { get; private set; }
 
         public class Builder : Java.Lang.Object
         {
@@ -164,11 +159,11 @@ namespace Android.App
             {
             }
 
-            public Builder SetSmallIcon(int icon) { notification.SmallIcon = icon; return this; }
+            public Builder SetSmallIcon(int icon) => this;
             public Builder SetContentTitle(string title) { notification.Title = title; return this; }
             public Builder SetContentText(string text) { notification.Text = text; return this; }
-            public Builder SetAutoCancel(bool autoCancel) { notification.AutoCancel = autoCancel; return this; }
-            public Builder SetContentIntent(PendingIntent intent) { notification.ContentIntent = intent; return this; }
+            public Builder SetAutoCancel(bool autoCancel) => this;
+            public Builder SetContentIntent(PendingIntent intent) => this;
             public Builder SetChannelId(string channelId) { notification.ChannelId = channelId; return this; }
 
             public Notification Build()

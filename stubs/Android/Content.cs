@@ -59,18 +59,12 @@ namespace Android.Content
 
         public Intent(Context context, Type type)
         {
-            Component = type;
         }
-
-        public Type Component { get; }
-
-        public ActivityFlags Flags { get; private set; }
 
         public Bundle Extras { get; private set; }
 
         public Intent AddFlags(ActivityFlags flags)
         {
-            Flags |= flags;
             return this;
         }
 
@@ -115,8 +109,6 @@ namespace Android.Content.PM
 
     public class PackageInfo : Java.Lang.Object
     {
-        public string PackageName { get; internal set; }
-
         public string VersionName { get; internal set; }
     }
 
@@ -133,7 +125,7 @@ namespace Android.Content.PM
             {
                 throw new KeyNotFoundException("NameNotFoundException: " + packageName);
             }
-            return new PackageInfo { PackageName = packageName, VersionName = manifest.Attribute(android + "versionName")?.Value };
+            return new PackageInfo { VersionName = manifest.Attribute(android + "versionName")?.Value };
         }
     }
 }

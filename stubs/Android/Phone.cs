@@ -14,7 +14,6 @@ using Plugin.Connectivity;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
-using AView = Android.Views.View;
 using AWebView = Android.Webkit.WebView;
 
 namespace Android.StandIn
@@ -28,6 +27,7 @@ namespace Android.StandIn
         static readonly List<object> dialogs = new List<object>();
         static readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
         static readonly Dictionary<System.Type, MethodInfo> paints = new Dictionary<System.Type, MethodInfo>();
+        static readonly ConditionalWeakTable<ITemplatedItemsList<Cell>, Dictionary<int, Cell>> rows = new ConditionalWeakTable<ITemplatedItemsList<Cell>, Dictionary<int, Cell>>();
         static readonly HashSet<View> painted = new HashSet<View>();
         static List<Page> attached = new List<Page>();
         static FormsAppCompatActivity activity;
@@ -90,6 +90,10 @@ namespace Android.StandIn
             {
                 activity?.Finish();
                 activity = null;
+                lock (dialogs)
+                {
+                    dialogs.Clear();
+                }
                 Refresh();
             });
         }
@@ -123,7 +127,7 @@ namespace Android.StandIn
 
         public static void WaitFor(string text, int timeoutMs = 15000)
         {
-            WaitUntil(() => Refresh().Text.Contains(text), timeoutMs);
+            WaitUntil(() => Refresh().Text.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0, timeoutMs);
         }
 
         // The visible element whose text, placeholder, title, x:Name or AutomationId is the given one.
@@ -193,19 +197,8 @@ namespace Android.StandIn
                     }
                     if (e is Cell cell && cell.Parent is ListView list)
                     {
-                        var items = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
-                        for (var group = 0; list.IsGroupingEnabled && group < items.Count; group++)
-                        {
-                            var index = items.GetGroup(group).IndexOf(cell);
-                            if (index >= 0)
-                            {
-                                list.NotifyRowTapped(group, index, cell);
-                            }
-                        }
-                        if (!list.IsGroupingEnabled)
-                        {
-                            list.NotifyRowTapped(items.IndexOf(cell), cell);
-                        }
+                        var at = ((ITemplatedItemsView<Cell>)list).TemplatedItems.GetGroupAndIndexOfItem(cell.BindingContext);
+                        list.NotifyRowTapped(at.Item1, at.Item2, cell);
                         return;
                     }
                 }
@@ -217,8 +210,7 @@ namespace Android.StandIn
         {
             Run(() =>
             {
-                var walk = Refresh();
-                var input = Match(walk, target) as InputView ?? throw NotShown(target, walk);
+                var input = Get<InputView>(target);
                 input.Text = text;
                 if (pressEnter && input is Entry entry)
                 {
@@ -227,37 +219,21 @@ namespace Android.StandIn
             });
         }
 
-        public static void Toggle(string target, bool on)
-        {
-            Run(() =>
-            {
-                var walk = Refresh();
-                (Match(walk, target) as Switch ?? throw NotShown(target, walk)).IsToggled = on;
-            });
-        }
+        public static void Toggle(string target, bool on) => Run(() => Get<Switch>(target).IsToggled = on);
 
         public static void Pick(string target, string item)
         {
             Run(() =>
             {
-                var walk = Refresh();
-                var picker = Match(walk, target) as Picker ?? throw NotShown(target, walk);
+                var picker = Get<Picker>(target);
                 var index = picker.Items.ToList().FindIndex(i => Same(i, item));
-                picker.SelectedIndex = index >= 0 ? index : throw NotShown(item, walk);
+                picker.SelectedIndex = index >= 0 ? index : throw new InvalidOperationException("'" + item + "' is not an item of " + target);
             });
         }
 
-        public static void PullToRefresh(string target = null)
-        {
-            Run(() =>
-            {
-                var walk = Refresh();
-                var list = target == null ? walk.Elements.OfType<ListView>().FirstOrDefault(l => l.IsPullToRefreshEnabled) : Match(walk, target) as ListView;
-                (list ?? throw NotShown(target ?? "a list", walk)).BeginRefresh();
-            });
-        }
+        public static void PullToRefresh(string target) => Run(() => Get<ListView>(target).BeginRefresh());
 
-        // The back button: closes a dialog, then asks the page, then pops a modal page, then leaves the app.
+        // The back button: closes a dialog or the flyout drawer, then asks the page, then pops a modal page, then leaves the app.
         public static void Back()
         {
             Run(() =>
@@ -266,6 +242,12 @@ namespace Android.StandIn
                 {
                     case AlertArguments alert: alert.SetResult(false); return;
                     case ActionSheetArguments sheet: sheet.SetResult(null); return;
+                }
+                var drawer = attached.OfType<FlyoutPage>().FirstOrDefault(f => f.IsPresented);
+                if (drawer != null)
+                {
+                    drawer.IsPresented = false;
+                    return;
                 }
                 var root = Root();
                 if (root == null || root.SendBackButtonPressed())
@@ -363,9 +345,10 @@ namespace Android.StandIn
         static void Loop()
         {
             SynchronizationContext.SetSynchronizationContext(new MainContext());
+            var next = DateTime.UtcNow;
             while (true)
             {
-                if (queue.TryTake(out var action, 100))
+                if (queue.TryTake(out var action, 50))
                 {
                     try
                     {
@@ -375,19 +358,23 @@ namespace Android.StandIn
                     {
                         Crash(ex);
                     }
-                    if (queue.Count > 0)
-                    {
-                        continue;
-                    }
                 }
+                if (DateTime.UtcNow < next)
+                {
+                    continue;
+                }
+                next = DateTime.UtcNow.AddMilliseconds(200);
                 try
                 {
                     Refresh();
                 }
-                catch (Exception ex) when (ex.Message != failure)
+                catch (Exception ex)
                 {
+                    if (ex.Message != failure)
+                    {
+                        Console.Error.WriteLine("device: screen not drawn: " + ex.Message);
+                    }
                     failure = ex.Message;
-                    Console.Error.WriteLine("device: screen not drawn: " + ex.Message);
                 }
             }
         }
@@ -457,7 +444,7 @@ namespace Android.StandIn
             switch (TopDialog())
             {
                 case AlertArguments alert:
-                    walk.Lines.AddRange(new[] { "+-- " + alert.Title, "| " + alert.Message, "| " + (alert.Cancel == null ? "" : "[" + alert.Cancel + "] ") + (alert.Accept == null ? "" : "[" + alert.Accept + "]") });
+                    walk.Lines.AddRange(new[] { "+-- " + alert.Title, "| " + alert.Message, "| " + string.Join(" ", new[] { alert.Cancel, alert.Accept }.Where(b => b != null).Select(b => "[" + b + "]")) });
                     break;
                 case ActionSheetArguments sheet:
                     walk.Lines.Add("+-- " + sheet.Title);
@@ -524,11 +511,11 @@ namespace Android.StandIn
                     for (var group = 0; list.IsGroupingEnabled && group < items.Count; group++)
                     {
                         Row(items.GetGroup(group).HeaderContent, "# ", walk);
-                        items.GetGroup(group).ToList().ForEach(cell => Row(cell, "- ", walk));
+                        Rows(items.GetGroup(group), walk);
                     }
                     if (!list.IsGroupingEnabled)
                     {
-                        items.ToList().ForEach(cell => Row(cell, "- ", walk));
+                        Rows(items, walk);
                     }
                     break;
                 case ViewCell cell:
@@ -537,6 +524,20 @@ namespace Android.StandIn
                 default:
                     ((IElementController)element).LogicalChildren.ToList().ForEach(child => Visit(child, walk));
                     break;
+            }
+        }
+
+        // Like Android's list adapter, a row keeps its cell until another item comes to its position.
+        static void Rows(ITemplatedItemsList<Cell> items, Walk walk)
+        {
+            var cells = rows.GetOrCreateValue(items);
+            for (var index = 0; index < items.ListProxy.Count; index++)
+            {
+                if (!cells.TryGetValue(index, out var cell) || !Equals(cell.BindingContext, items.ListProxy[index]))
+                {
+                    cells[index] = cell = items[index];
+                }
+                Row(cell, "- ", walk);
             }
         }
 
@@ -584,6 +585,12 @@ namespace Android.StandIn
             return walk.Elements.FirstOrDefault(e => e.StyleId == target || e.AutomationId == target || Same(Raw(e), target)
                     || e is Entry entry && Same(entry.Placeholder, target) || e is Editor editor && Same(editor.Placeholder, target) || e is InputView input && Same(input.Text, target))
                 ?? walk.Elements.Select(e => NameScope.GetNameScope(e)?.FindByName(target) as Element).FirstOrDefault(walk.Elements.Contains);
+        }
+
+        static T Get<T>(string target) where T : Element
+        {
+            var walk = Refresh();
+            return Match(walk, target) as T ?? throw NotShown(target, walk);
         }
 
         static bool Same(string text, string target)

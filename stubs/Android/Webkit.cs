@@ -107,6 +107,8 @@ namespace Android.Webkit
         public void LoadUrl(string url)
         {
             var id = Interlocked.Increment(ref load);
+            Title = null;
+            Links = new List<KeyValuePair<string, string>>();
             Task.Run(() => Fetch(url, id));
         }
 

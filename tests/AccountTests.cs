@@ -1,0 +1,91 @@
+using System;
+using System.IO;
+using System.Linq;
+using Android.App;
+using Android.StandIn;
+using Newtonsoft.Json.Linq;
+using welviTec.View;
+using Xamarin.Auth;
+using Xunit;
+
+namespace welviTec.Tests
+{
+    [Collection("device")]
+    public class AccountTests
+    {
+        static int StoredAccounts => AccountStore.Create(Application.Context).FindAccountsForService("rennozo").Count();
+
+        [Fact]
+        public void StartWithoutAccountCreatesChannelsAndShowsLogin()
+        {
+            var activity = User.Start();
+            Phone.WaitFor("Log in with Spotify");
+            var manager = (NotificationManager)activity.GetSystemService(Android.Content.Context.NotificationService);
+            Assert.Equal(new[] { "default", "defaultupcoming", "festivals", "general" }, manager.NotificationChannels.Select(c => c.Id).OrderBy(i => i));
+        }
+
+        [Fact]
+        public void SignInAsNewUserLeadsThroughSetupToHome()
+        {
+            User.Start();
+            User.Tap("Log in with Spotify");
+            User.Tap("new");
+            User.Tap("Allow");
+            Phone.WaitFor("Account connected");
+            Assert.Equal(1, StoredAccounts);
+            User.Tap("Continue");
+            User.ToggleNextTo(Resources.AppResources.SettingsPlaylistLabel, true);
+            User.Tap("CONTINUE");
+            Phone.WaitFor("Your top festivals", 30000);
+            Phone.WaitUntil(() => Phone.CurrentPage is OnboardPage);
+            Assert.Empty(Phone.Errors);
+        }
+
+        [Fact]
+        public void DeniedSignInShowsTheLoginError()
+        {
+            User.Start();
+            User.Tap("Log in with Spotify");
+            User.Tap("Deny");
+            Phone.WaitFor(Resources.AppResources.LoginErrorMsg);
+            Assert.IsType<LoginPage>(Phone.CurrentPage);
+            Assert.Equal(0, StoredAccounts);
+        }
+
+        [Fact]
+        public void StoredExpiredTokenIsRenewedAtStart()
+        {
+            var token = JObject.Parse(User.SignUp());
+            token["expires"] = DateTime.UtcNow.AddMinutes(-1);
+            Phone.DataFolder = Path.Combine(Path.GetTempPath(), "welvitec-device-" + Guid.NewGuid().ToString("N"));
+            AccountStore.Create(Application.Context).Save(new Account { Username = (string)token["user_name"], Properties = { { "token", token.ToString() } } }, "rennozo");
+            User.Start(keepData: true);
+            Phone.WaitFor("Your top festivals");
+            Assert.True(App.Current.Token.expires > DateTime.UtcNow);
+            Assert.NotEqual((string)token["access_token"], App.Current.Token.access_token);
+        }
+
+        [Fact]
+        public void StoredTokenThatCannotBeRenewedLeadsToLogin()
+        {
+            var token = JObject.Parse(User.SignUp());
+            token["expires"] = DateTime.UtcNow.AddMinutes(-1);
+            token["external_refresh_token"] = "revoked";
+            Phone.DataFolder = Path.Combine(Path.GetTempPath(), "welvitec-device-" + Guid.NewGuid().ToString("N"));
+            AccountStore.Create(Application.Context).Save(new Account { Username = (string)token["user_name"], Properties = { { "token", token.ToString() } } }, "rennozo");
+            User.Start(keepData: true);
+            Phone.WaitFor("Log in with Spotify");
+        }
+
+        [Fact]
+        public void LogoutForgetsTheStoredAccount()
+        {
+            User.StartSignedIn();
+            User.Open(Resources.AppResources.Logout);
+            Phone.WaitFor("Log in with Spotify");
+            Phone.WaitUntil(() => StoredAccounts == 0);
+            User.Start(keepData: true);
+            Phone.WaitFor("Log in with Spotify");
+        }
+    }
+}
