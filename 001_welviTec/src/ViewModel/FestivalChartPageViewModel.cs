@@ -805,6 +805,8 @@ namespace welviTec.ViewModel
 			}
 
 			DateTime curDate = new DateTime();
+			FestivalArtists.Clear();
+			CountryOptionList.Clear();
 
 			foreach (FestivalChartResult festival in Festivals)
 			{
