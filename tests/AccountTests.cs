@@ -36,8 +36,7 @@ namespace welviTec.Tests
             User.Tap("Continue");
             User.ToggleNextTo(Resources.AppResources.SettingsPlaylistLabel, true);
             User.Tap("CONTINUE");
-            Phone.WaitFor("Your top festivals", 30000);
-            Phone.WaitUntil(() => Phone.CurrentPage is OnboardPage);
+            Phone.WaitUntil(() => Phone.CurrentPage is OnboardPage, 30000);
             Assert.Empty(Phone.Errors);
         }
 

@@ -68,7 +68,10 @@ namespace welviTec.Tests
             {
                 Phone.DataFolder = Path.Combine(Path.GetTempPath(), "welvitec-device-" + Guid.NewGuid().ToString("N"));
             }
+            // What a new app process starts with: no first-run flag, no chart, no open database.
             App.FirstStart = false;
+            App.Festivals.Clear();
+            typeof(App).GetField("database", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             Phone.Online = true;
             Phone.Errors.Clear();
             return Phone.Launch<MainActivity>();
