@@ -579,18 +579,19 @@ namespace Android.StandIn
             return transform == TextTransform.Uppercase ? text?.ToUpperInvariant() : transform == TextTransform.Lowercase ? text?.ToLowerInvariant() : text;
         }
 
-        static Element Match(Walk walk, string target)
+        static Element Match(Walk walk, string target, Func<Element, bool> fits = null)
         {
             string Raw(Element e) => e is Label l ? l.FormattedText?.ToString() ?? l.Text : e is Button b ? b.Text : e is Picker p ? p.Title : e is TextCell c ? c.Text : null;
-            return walk.Elements.FirstOrDefault(e => e.StyleId == target || e.AutomationId == target || Same(Raw(e), target)
+            var shown = walk.Elements.Where(fits ?? (e => true)).ToList();
+            return shown.FirstOrDefault(e => e.StyleId == target || e.AutomationId == target || Same(Raw(e), target)
                     || e is Entry entry && Same(entry.Placeholder, target) || e is Editor editor && Same(editor.Placeholder, target) || e is InputView input && Same(input.Text, target))
-                ?? walk.Elements.Select(e => NameScope.GetNameScope(e)?.FindByName(target) as Element).FirstOrDefault(walk.Elements.Contains);
+                ?? walk.Elements.Select(e => NameScope.GetNameScope(e)?.FindByName(target) as Element).FirstOrDefault(shown.Contains);
         }
 
         static T Get<T>(string target) where T : Element
         {
             var walk = Refresh();
-            return Match(walk, target) as T ?? throw NotShown(target, walk);
+            return Match(walk, target, e => e is T) as T ?? throw NotShown(target, walk);
         }
 
         static bool Same(string text, string target)
