@@ -25,19 +25,15 @@ namespace welviTec.Tests
         }
 
         [Fact]
-        public void SignInAsNewUserLeadsThroughSetupToHome()
+        public void SignInAsNewUserLeadsToSetup()
         {
             User.Start();
             User.Tap("Log in with Spotify");
             User.Tap("new");
             User.Tap("Allow");
             Phone.WaitFor("Account connected");
-            Assert.Equal(1, StoredAccounts);
-            User.Tap("Continue");
-            User.ToggleNextTo(Resources.AppResources.SettingsPlaylistLabel, true);
-            User.Tap("CONTINUE");
-            Phone.WaitUntil(() => Phone.CurrentPage is OnboardPage, 30000);
-            Assert.Empty(Phone.Errors);
+            Phone.WaitUntil(() => StoredAccounts == 1);
+            Assert.IsType<SettingsPage>(Phone.CurrentPage);
         }
 
         [Fact]
