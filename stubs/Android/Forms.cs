@@ -56,6 +56,7 @@ namespace Xamarin.Forms
             Device.Info = new AndroidDeviceInfo();
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, ResourcesProvider>();
+            DependencyService.Register<IDeserializer, PropertiesStore>();
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
             if (!IsInitialized)
             {
@@ -197,6 +198,25 @@ namespace Xamarin.Forms
             Add(Device.Styles.ListItemTextStyleKey, 16);
             Add(Device.Styles.ListItemDetailTextStyleKey, 14);
             return resources;
+        }
+    }
+
+    // Application.Properties, kept in a file of the app's data folder as the platform keeps them.
+    class PropertiesStore : IDeserializer
+    {
+        static string FilePath => Path.Combine(Phone.DataFolder, "properties.json");
+
+        public Task<IDictionary<string, object>> DeserializePropertiesAsync()
+        {
+            var saved = File.Exists(FilePath) ? System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(FilePath)) : new Dictionary<string, string>();
+            return Task.FromResult<IDictionary<string, object>>(saved.ToDictionary(p => p.Key, p => (object)p.Value));
+        }
+
+        public Task SerializePropertiesAsync(IDictionary<string, object> properties)
+        {
+            Directory.CreateDirectory(Phone.DataFolder);
+            File.WriteAllText(FilePath, System.Text.Json.JsonSerializer.Serialize(properties.ToDictionary(p => p.Key, p => p.Value?.ToString())));
+            return Task.CompletedTask;
         }
     }
 }
