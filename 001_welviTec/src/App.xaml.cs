@@ -259,7 +259,7 @@ namespace welviTec
                 // NewUser has three states: null opens the settings page in setup mode, true opens
                 // onboarding, and false opens the main menu.
                 if (token.user_config.NewUser == null)
-                    MainPage = new SettingsPage(true);
+                    Device.BeginInvokeOnMainThread(() => { MainPage = new SettingsPage(true); });
                 else if (token.user_config.NewUser == true)
                 {
                     Device.BeginInvokeOnMainThread(() => { DisplayNewUserPage(); });

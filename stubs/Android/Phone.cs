@@ -381,7 +381,7 @@ namespace Android.StandIn
 
         static Page Root()
         {
-            return activity == null ? null : Modals.Top ?? activity.Application?.MainPage;
+            return activity == null ? null : Modals.Top ?? activity.Content;
         }
 
         static Page Innermost(Page page)

@@ -13,16 +13,25 @@ namespace Xamarin.Forms.Platform.Android
 
         internal Application Application => application;
 
+        // The page in the activity's content view; Android lets only the main thread change it.
+        internal Page Content { get; private set; }
+
         protected void LoadApplication(Application application)
         {
             Application.SetCurrentApplication(application);
             this.application = application;
             application.NavigationProxy.Inner = Phone.Modals;
             Phone.Modals.Clear();
+            Content = application.MainPage;
             application.PropertyChanged += (sender, e) =>
             {
                 if (e.PropertyName == "MainPage")
                 {
+                    if (!Phone.IsMainThread)
+                    {
+                        throw new InvalidOperationException("Only the original thread that created a view hierarchy can touch its views.");
+                    }
+                    Content = application.MainPage;
                     Phone.Modals.Clear();
                 }
             };
