@@ -50,11 +50,9 @@ namespace welviTec.Tests
         [Fact]
         public void StoredExpiredTokenIsRenewedAtStart()
         {
-            var token = JObject.Parse(User.SignUp());
+            var token = User.SignUp();
             token["expires"] = DateTime.UtcNow.AddMinutes(-1);
-            Phone.DataFolder = Path.Combine(Path.GetTempPath(), "welvitec-device-" + Guid.NewGuid().ToString("N"));
-            AccountStore.Create(Application.Context).Save(new Account { Username = (string)token["user_name"], Properties = { { "token", token.ToString() } } }, "rennozo");
-            User.Start(keepData: true);
+            User.StartWith(token);
             Phone.WaitFor("Your top festivals");
             Assert.True(App.Current.Token.expires > DateTime.UtcNow);
             Assert.NotEqual((string)token["access_token"], App.Current.Token.access_token);
@@ -63,12 +61,10 @@ namespace welviTec.Tests
         [Fact]
         public void StoredTokenThatCannotBeRenewedLeadsToLogin()
         {
-            var token = JObject.Parse(User.SignUp());
+            var token = User.SignUp();
             token["expires"] = DateTime.UtcNow.AddMinutes(-1);
             token["external_refresh_token"] = "revoked";
-            Phone.DataFolder = Path.Combine(Path.GetTempPath(), "welvitec-device-" + Guid.NewGuid().ToString("N"));
-            AccountStore.Create(Application.Context).Save(new Account { Username = (string)token["user_name"], Properties = { { "token", token.ToString() } } }, "rennozo");
-            User.Start(keepData: true);
+            User.StartWith(token);
             Phone.WaitFor("Log in with Spotify");
         }
 

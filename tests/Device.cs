@@ -77,21 +77,28 @@ namespace welviTec.Tests
             return Phone.Launch<MainActivity>();
         }
 
-        // A new streaming account signed in through the sign-in page and set up, as the server holds it; the token as JSON.
-        public static string SignUp()
+        // A new streaming account signed in through the sign-in page, its setup not saved yet (user_config.NewUser null).
+        public static JObject SignIn()
         {
             var page = Http.GetStringAsync(Server.Url + "/api/Account/ExternalLogin?provider=Spotify&redirect_uri=signedin://authcomplete.html&user=new").Result;
             var allow = page.Split("href=\"").Select(h => h.Split('"')[0]).First(h => h.Contains("external_access_token"));
             var query = Core.HttpUtility.ParseQueryString(allow);
             var token = JObject.Parse(Http.GetStringAsync(Server.Url + "/api/account/ObtainLocalAccessToken/?provider=Spotify&externalaccesstoken=" + query["external_access_token"]).Result);
             token["external_refresh_token"] = query["external_refresh_token"];
+            return token;
+        }
+
+        // A new streaming account signed in and set up, as the server holds it.
+        public static JObject SignUp()
+        {
+            var token = SignIn();
             Call(HttpMethod.Post, "/api/users/config/", token, "{\"SearchSavedTracks\":false,\"AddToPlaylist\":true,\"FollowAddedArtists\":false}");
             while ((bool?)JObject.Parse(Call(HttpMethod.Get, "/api/users/config/", token))["NewUser"] != false)
             {
                 Thread.Sleep(200);
             }
             token["user_config"] = JObject.Parse(Call(HttpMethod.Get, "/api/users/config/", token));
-            return token.ToString();
+            return token;
         }
 
         // The web API as the server answers it for that token.
@@ -106,15 +113,21 @@ namespace welviTec.Tests
             return Http.SendAsync(request).Result.Content.ReadAsStringAsync().Result;
         }
 
+        // A fresh install that holds the account of an earlier start.
+        public static void StartWith(JObject token)
+        {
+            Phone.DataFolder = Path.Combine(Path.GetTempPath(), "welvitec-device-" + Guid.NewGuid().ToString("N"));
+            AccountStore.Create(Android.App.Application.Context).Save(new Account { Username = (string)token["user_name"], Properties = { { "token", token.ToString() } } }, "rennozo");
+            Start(keepData: true);
+        }
+
         // A signed-up user whose account the device keeps from an earlier start, so the app opens at home.
         public static JObject StartSignedIn()
         {
             var token = SignUp();
-            Phone.DataFolder = Path.Combine(Path.GetTempPath(), "welvitec-device-" + Guid.NewGuid().ToString("N"));
-            AccountStore.Create(Android.App.Application.Context).Save(new Account { Username = (string)JObject.Parse(token)["user_name"], Properties = { { "token", token } } }, "rennozo");
-            Start(keepData: true);
+            StartWith(token);
             Phone.WaitFor("Your top festivals");
-            return JObject.Parse(token);
+            return token;
         }
 
         // The visible image whose icon id contains the given name.

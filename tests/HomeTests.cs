@@ -17,32 +17,8 @@ using static welviTec.Resources.AppResources;
 namespace welviTec.Tests
 {
     [Collection("device")]
-    public class HomeTests : IDisposable
+    public class HomeTests
     {
-        static readonly FieldInfo Database = typeof(App).GetField("database", BindingFlags.NonPublic | BindingFlags.Static);
-
-        // What a first start stored stays with its install: the next fresh install opens its own database.
-        public void Dispose() => Database.SetValue(null, null);
-
-        // A streaming account signed in through the sign-in page whose setup is not saved yet (user_config.NewUser null).
-        internal static JObject SignedInNotSetUp()
-        {
-            var page = User.Http.GetStringAsync(Server.Url + "/api/Account/ExternalLogin?provider=Spotify&redirect_uri=signedin://authcomplete.html&user=new").Result;
-            var query = Core.HttpUtility.ParseQueryString(page.Split("href=\"").Select(h => h.Split('"')[0]).First(h => h.Contains("external_access_token")));
-            var token = JObject.Parse(User.Http.GetStringAsync(Server.Url + "/api/account/ObtainLocalAccessToken/?provider=Spotify&externalaccesstoken=" + query["external_access_token"]).Result);
-            token["external_refresh_token"] = query["external_refresh_token"];
-            return token;
-        }
-
-        // A fresh install (a new process, so no database kept from another install) that holds the account from an earlier start.
-        static void StartWith(JObject token)
-        {
-            Database.SetValue(null, null);
-            Phone.DataFolder = Path.Combine(Path.GetTempPath(), "welvitec-device-" + Guid.NewGuid().ToString("N"));
-            AccountStore.Create(Android.App.Application.Context).Save(new Account { Username = (string)token["user_name"], Properties = { { "token", token.ToString() } } }, "rennozo");
-            User.Start(keepData: true);
-        }
-
         static JObject StoredToken => JObject.Parse(AccountStore.Create(Android.App.Application.Context).FindAccountsForService("rennozo").Single().Properties["token"]);
 
         static List<string> SelectedRows => Phone.Run(() => ((IEnumerable<HomeMenuItem>)((RootPage)App.Current.MainPage).RootMenu.FindByName<ListView>("ListViewMenu").ItemsSource)
@@ -51,8 +27,8 @@ namespace welviTec.Tests
         [Fact]
         public void StoredAccountNotSetUpIsSetUpThenOpensHome()
         {
-            var token = SignedInNotSetUp();
-            StartWith(token);
+            var token = User.SignIn();
+            User.StartWith(token);
             Phone.WaitFor("Account connected");
             User.Tap(ContinueButtonText);
             User.ToggleNextTo(SettingsSavedMusicLabel, true);
@@ -69,10 +45,10 @@ namespace welviTec.Tests
         [Fact]
         public void OnboardingShowsOnFirstStartUntilClosed()
         {
-            var token = SignedInNotSetUp();
+            var token = User.SignIn();
             User.Call(HttpMethod.Post, "/api/users/config/", token, "{\"AddToPlaylist\":false}");
             token["user_config"] = JObject.Parse(User.Call(HttpMethod.Get, "/api/users/config/", token));
-            StartWith(token);
+            User.StartWith(token);
             Phone.WaitFor(NewUserHeading);
             Phone.WaitFor(OnboardReleasesText, 30000);
             User.TapIcon("close");

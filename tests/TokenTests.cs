@@ -18,7 +18,7 @@ namespace welviTec.Tests
         public async Task ValidateAndRenewTokenKeepsAnUnexpiredTokenAndRenewsAnExpiredOne(int expiresInSeconds, bool refreshKnown, string outcome)
         {
             User.Start();
-            var stored = HomeTests.SignedInNotSetUp();
+            var stored = User.SignIn();
             stored["expires"] = DateTime.UtcNow.AddSeconds(expiresInSeconds);
             var refresh = refreshKnown ? (string)stored["external_refresh_token"] : "revoked";
             stored["external_refresh_token"] = refresh;
