@@ -68,9 +68,14 @@ namespace welviTec.Tests
             {
                 Phone.DataFolder = Path.Combine(Path.GetTempPath(), "welvitec-device-" + Guid.NewGuid().ToString("N"));
             }
-            // What a new app process starts with: no first-run flag, no chart, no open database.
+            // What a new app process starts with: none of the last app's pages still listening, no first-run flag, no chart,
+            // no open database.
+            App.Current = null;
+            Application.Current = null;
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             App.FirstStart = false;
-            App.Festivals.Clear();
+            App.Festivals = new System.Collections.ObjectModel.ObservableCollection<Model.FestivalChartResult>();
             typeof(App).GetField("database", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             Phone.Online = true;
             Phone.Errors.Clear();

@@ -25,7 +25,6 @@ namespace welviTec.Tests
         [Fact]
         public async Task ChartRanksKeepsPositionsFiltersAndShowsAFestival()
         {
-            App.Festivals = new ObservableCollection<FestivalChartResult>(); // as in a new process
             var token = User.StartSignedIn();
             // Yesterday's chart, as an earlier start kept it: Northfield Festival was third.
             var yesterday = DateTime.Now.AddDays(-1);
