@@ -2,6 +2,7 @@ using System.Linq;
 using System.Net.Http;
 using Android.StandIn;
 using Newtonsoft.Json.Linq;
+using welviTec.Resources;
 using Xunit;
 
 namespace welviTec.Tests
@@ -20,6 +21,7 @@ namespace welviTec.Tests
             Phone.WaitFor("3 active artists");
             User.Tap("Maple Run");
             User.Tap("Lumen Vale");
+            Phone.WaitFor("- Lumen Vale | ●");
             User.Tap("Deactivate");
             User.Tap("Yes");
             Phone.WaitFor("1 active artists");
@@ -35,7 +37,7 @@ namespace welviTec.Tests
 
             User.Tap("Show active artists");
             Phone.WaitFor("2 active artists");
-            User.TapIcon("sync");
+            User.Tap("sync");
             User.Tap("Yes");
             Phone.WaitFor("1 artist added. You now have 3 artists.");
             User.Tap("OK");
@@ -45,9 +47,9 @@ namespace welviTec.Tests
 
         static void Search(string term)
         {
-            User.TapIcon("add.svg");
-            Phone.WaitUntil(() => Phone.Find("searchEntry") != null);
-            Phone.Type("searchEntry", term, true);
+            User.Tap("add");
+            Phone.WaitUntil(() => Phone.Find(AppResources.ArtistEntryPlaceholderText) != null);
+            Phone.Type(AppResources.ArtistEntryPlaceholderText, term, true);
         }
 
         static string Row(string artist) => Phone.Screen.Split('\n').First(l => l.StartsWith("- " + artist));
@@ -62,7 +64,7 @@ namespace welviTec.Tests
             Phone.WaitFor("2 active artists");
             Search("");
             Phone.WaitFor("No artists found");
-            Phone.Type("searchEntry", "e", true);
+            Phone.Type(AppResources.ArtistEntryPlaceholderText, "e", true);
             Phone.WaitFor("Juniper & The Owls");
             Assert.EndsWith("| Active", Row("Maple Run"));
             Assert.EndsWith("| Inactive", Row("Lumen Vale"));
@@ -74,7 +76,7 @@ namespace welviTec.Tests
             Search("dune");
             User.Tap("Cassie Dune");
             User.Tap("Yes");
-            Phone.WaitFor(Resources.AppResources.AdditionalPermissionPrompt);
+            Phone.WaitFor(AppResources.AdditionalPermissionPrompt);
             User.Tap("OK");
             User.Tap("Allow");
             Phone.WaitFor("The artist has been added, with their recent releases.");

@@ -135,31 +135,11 @@ namespace welviTec.Tests
             return token;
         }
 
-        // The visible image whose icon id contains the given name.
-        public static void TapIcon(string name)
-        {
-            Phone.Tap(Phone.Run(() => Phone.CurrentPage.Descendants().OfType<Images.SvgImage>().First(i => i.IsVisible && i.ResourceId != null && i.ResourceId.Contains(name))));
-        }
-
         // Taps what the screen shows once it shows it.
         public static void Tap(string target)
         {
             Phone.WaitUntil(() => Phone.Find(target) != null || Phone.Screen.Contains("[" + target + "]"));
             Phone.Tap(target);
-        }
-
-        // Switches the toggle that stands in the same grid row as the given label.
-        public static void ToggleNextTo(string label, bool on)
-        {
-            Phone.Run(() =>
-            {
-                Element row = Phone.Find(label);
-                while (!(row.Parent is Grid))
-                {
-                    row = row.Parent;
-                }
-                ((Grid)row.Parent).Children.OfType<Xamarin.Forms.Switch>().First(s => Grid.GetRow(s) == Grid.GetRow(row)).IsToggled = on;
-            });
         }
 
         // Opens a section from the menu drawer.

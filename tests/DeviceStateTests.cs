@@ -45,7 +45,7 @@ namespace welviTec.Tests
             App.base_url = "http://127.0.0.1:9";
             try
             {
-                Phone.PullToRefresh("releaseListView");
+                Phone.PullToRefresh();
                 Phone.WaitUntil(() => Phone.CurrentPage is NetworkFailurePage);
             }
             finally

@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Android.StandIn;
 using welviTec.Model;
+using welviTec.Resources;
 using Xunit;
 
 namespace welviTec.Tests
@@ -16,8 +17,8 @@ namespace welviTec.Tests
 
         static void OpenFilters()
         {
-            User.TapIcon("settingsfilters");
-            Phone.WaitUntil(() => Phone.Find("countryPicker") != null);
+            User.Tap("settingsfilters");
+            Phone.WaitUntil(() => Phone.Find(AppResources.FilterCountry) != null);
         }
 
         static string Row(string festival) => Phone.Screen.Split('\n').First(l => l.Contains(festival)).Trim();
@@ -49,29 +50,29 @@ namespace welviTec.Tests
 
             // A refreshed chart offers only the artists now playing.
             User.Call(HttpMethod.Post, "/api/artists/deactivate/", token, "[\"ar1001\"]");
-            Phone.PullToRefresh("festivalsListView");
+            Phone.PullToRefresh();
             Phone.WaitUntil(() => !Phone.Screen.Contains("MAPLE RUN"));
             OpenFilters();
-            Phone.Type("artistSearchEntry", "maple", true);
+            Phone.Type(AppResources.ArtistEntryPlaceholderText, "maple", true);
             Phone.WaitFor("No artist found");
 
             OpenFilters();
-            Phone.Pick("dateAddedPicker", "Today");
+            Phone.Pick(AppResources.FilterDateAdded, "Today");
             User.Tap("Filter");
             Phone.WaitFor("2 festivals");
             Assert.DoesNotContain("Northfield Festival", Phone.Screen);
 
             // Dates picked the wrong way round are swapped.
             OpenFilters();
-            Phone.Pick("fromPicker", Month(60));
-            Phone.Pick("toPicker", Month(20));
+            Phone.Pick(AppResources.FilterFrom, Month(60));
+            Phone.Pick(AppResources.FilterTo, Month(20));
             User.Tap("Filter");
             Phone.WaitFor("2 festivals");
             OpenFilters();
             Phone.WaitFor("<" + Month(20) + " v>");
             Assert.Contains("<" + Month(60) + " v>", Phone.Screen);
 
-            Phone.Type("artistSearchEntry", "lumen", true);
+            Phone.Type(AppResources.ArtistEntryPlaceholderText, "lumen", true);
             User.Tap("Lumen Vale");
             User.Tap("Filter");
             Phone.WaitFor("1 festival");

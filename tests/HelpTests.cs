@@ -30,18 +30,18 @@ namespace welviTec.Tests
             Assert.Contains(Phone.OpenedUris, u => u.Host == "play.google.com");
 
             User.Tap(AppResources.SendFeedback);
-            Type("feedbackMsg", "More festivals please");
-            Phone.Type("feedbackEmail", "fan@example");
+            Type(AppResources.FeedbackHeading, "More festivals please");
+            Phone.Type(AppResources.FeedbackEmailHeading, "fan@example");
             Assert.False(((Button)Phone.Find(AppResources.FeedbackButtonText)).IsEnabled);
-            Phone.Type("feedbackEmail", "fan@example.org");
+            Phone.Type(AppResources.FeedbackEmailHeading, "fan@example.org");
             User.Tap(AppResources.FeedbackButtonText);
             Phone.WaitFor(AppResources.FeedbackSuccessMsg);
             User.Tap(AppResources.OK);
 
             User.Tap(AppResources.DeleteAccount);
-            Type("deleteEmail", "fan@example.org");
+            Type(AppResources.FeedbackEmailHeading, "fan@example.org");
             Phone.Pick(AppResources.DeleteAccountReasonHeading, AppResources.DeleteReasonPrivacy);
-            Phone.Type("deleteComment", "Thanks");
+            Phone.Type(AppResources.DeleteAccountCommentHeading, "Thanks");
             User.Tap(AppResources.DeleteButtonText);
             Phone.WaitFor(AppResources.DeletionRequestSuccessMsg);
 

@@ -31,8 +31,8 @@ namespace welviTec.Tests
             User.StartWith(token);
             Phone.WaitFor("Account connected");
             User.Tap(ContinueButtonText);
-            User.ToggleNextTo(SettingsSavedMusicLabel, true);
-            User.ToggleNextTo(SettingsPlaylistLabel, true);
+            Phone.Toggle(SettingsSavedMusicLabel, true);
+            Phone.Toggle(SettingsPlaylistLabel, true);
             User.Tap(ContinueButtonText);
             Phone.WaitFor(NewUserHeading);
             Phone.WaitUntil(() => App.Current.MainPage is RootPage, 30000);
@@ -51,7 +51,9 @@ namespace welviTec.Tests
             User.StartWith(token);
             Phone.WaitFor(NewUserHeading);
             Phone.WaitFor(OnboardReleasesText, 30000);
-            User.TapIcon("close");
+            Phone.Swipe(left: true);
+            Phone.WaitFor(OnboardUpcomingText);
+            User.Tap("close");
             Phone.WaitUntil(() => Phone.CurrentPage is HomePage);
             Assert.NotNull(App.Database.GetUserInfoClosureAsync("FullOnboardV2").Result);
             Phone.Close();

@@ -23,7 +23,7 @@ namespace welviTec.Tests
         static void SwitchOffPlaylistAndSave()
         {
             Menu(AppResources.Settings);
-            User.ToggleNextTo(AppResources.SettingsPlaylistLabel, false);
+            Phone.Toggle(AppResources.SettingsPlaylistLabel, false);
             User.Tap(AppResources.SaveButtonText);
             Phone.WaitUntil(() => App.Current.Token.user_config.AddToPlaylist == false);
         }
@@ -53,7 +53,7 @@ namespace welviTec.Tests
         {
             var token = User.StartSignedIn();
             Menu(AppResources.Settings);
-            User.ToggleNextTo(AppResources.SettingsSavedMusicLabel, true);
+            Phone.Toggle(AppResources.SettingsSavedMusicLabel, true);
             Phone.Pick(AppResources.SettingsCleanUpPlaylistOptionsTitle, "3 months");
             User.Tap(AppResources.SaveButtonText);
             Phone.WaitUntil(() => (bool)JObject.Parse(User.Call(HttpMethod.Get, "/api/users/config/", token))["SearchSavedTracks"]);

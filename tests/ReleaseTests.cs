@@ -24,13 +24,13 @@ namespace welviTec.Tests
 
             User.Tap("Low Country");
             Phone.WaitFor("Home by Nine");
-            User.TapIcon("play");
+            User.Tap("play");
             Phone.WaitUntil(() => Phone.OpenedUris.Contains(new Uri("https://open.spotify.com/album/rl0102")));
-            User.TapIcon("share");
+            User.Tap("share");
             var shared = ((ShareImplementation)CrossShare.Current).Shared;
             Phone.WaitUntil(() => shared.Any(m => m.Text.Contains("Low Country by Maple Run") && m.Url.EndsWith("/rl0102")));
 
-            User.TapIcon("remove");
+            User.Tap("remove");
             User.Tap(AppResources.Yes);
             Phone.WaitUntil(() => Phone.CurrentPage is ReleaseListPage && Phone.Screen.Contains("Tidewater") && !Phone.Screen.Contains("Maple Run"));
             Assert.Contains("ar1001", User.Call(HttpMethod.Get, "/api/artists/?status=inactive", token));

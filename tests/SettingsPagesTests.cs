@@ -24,13 +24,13 @@ namespace welviTec.Tests
         public void NotificationSwitchesAreSavedAndAllOffWarns()
         {
             var token = OpenSettings(AppResources.NotificationSettings);
-            User.ToggleNextTo(AppResources.NotificationChannelNameNewReleases, false);
-            User.ToggleNextTo(AppResources.NotificationChannelNameUpcomingReleases, false);
-            User.ToggleNextTo(AppResources.NotificationChannelNameFestivals, false);
+            Phone.Toggle(AppResources.NotificationChannelNameNewReleases, false);
+            Phone.Toggle(AppResources.NotificationChannelNameUpcomingReleases, false);
+            Phone.Toggle(AppResources.NotificationChannelNameFestivals, false);
             Assert.DoesNotContain(AppResources.NotificationSettingsWarning, Phone.Screen);
-            User.ToggleNextTo(AppResources.NotificationChannelNameGeneral, false);
+            Phone.Toggle(AppResources.NotificationChannelNameGeneral, false);
             Phone.WaitFor(AppResources.NotificationSettingsWarning);
-            User.ToggleNextTo(AppResources.NotificationChannelNameFestivals, true);
+            Phone.Toggle(AppResources.NotificationChannelNameFestivals, true);
             User.Tap(AppResources.SaveButtonText);
             User.Tap(AppResources.OK);
             var saved = JObject.Parse(User.Call(HttpMethod.Get, "/api/users/notificationsettings/", token));
@@ -45,14 +45,14 @@ namespace welviTec.Tests
         public void ReleaseTypesAndFiltersAreSavedAndAnInvalidFilterIsRefused()
         {
             var token = OpenSettings(AppResources.NewReleaseSettings);
-            User.ToggleNextTo(AppResources.ReleaseTypeSinglesEPs, false);
+            Phone.Toggle(AppResources.ReleaseTypeSinglesEPs, false);
             foreach (var filter in new[] { "Remix", "Live (2019)", "bad<filter>" })
             {
-                Phone.Type("newFilterEntry", filter);
+                Phone.Type(AppResources.UserReleaseFilterHeading, filter);
                 User.Tap(AppResources.Add);
             }
             Phone.WaitFor("- Live (2019)");
-            Phone.Tap(Phone.Run(() => ((Grid)Phone.Find("Remix").Parent).Children.OfType<Images.SvgImage>().Single()));
+            Phone.Tap("remove in Remix");
             Phone.WaitUntil(() => !Phone.Screen.Contains("- Remix"));
             Assert.False(((Button)Phone.Find(AppResources.Add)).IsEnabled);
             Assert.DoesNotContain("- bad<filter>", Phone.Screen);

@@ -6,10 +6,12 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
+using CarouselView.FormsPlugin.Abstractions;
 using Plugin.Connectivity;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -28,7 +30,8 @@ namespace Android.StandIn
         static readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
         static readonly Dictionary<System.Type, MethodInfo> paints = new Dictionary<System.Type, MethodInfo>();
         static readonly ConditionalWeakTable<ITemplatedItemsList<Cell>, Dictionary<int, Cell>> rows = new ConditionalWeakTable<ITemplatedItemsList<Cell>, Dictionary<int, Cell>>();
-        static readonly HashSet<View> painted = new HashSet<View>();
+        // The canvases painted since the page appeared, and whether each drew anything.
+        static readonly Dictionary<View, bool> painted = new Dictionary<View, bool>();
         static List<Page> attached = new List<Page>();
         static FormsAppCompatActivity activity;
         static string shown, failure;
@@ -40,6 +43,11 @@ namespace Android.StandIn
         static Phone()
         {
             main.Start();
+            // DEVICE_OFFLINE=1 starts the device with no connection.
+            if (Environment.GetEnvironmentVariable("DEVICE_OFFLINE") == "1")
+            {
+                ((ConnectivityImplementation)CrossConnectivity.Current).IsConnected = false;
+            }
         }
 
         // The app's files folder (Context.FilesDir).
@@ -130,7 +138,7 @@ namespace Android.StandIn
             WaitUntil(() => Refresh().Text.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0, timeoutMs);
         }
 
-        // The visible element whose text, placeholder, title, x:Name or AutomationId is the given one.
+        // The visible element whose text, placeholder, title, icon, x:Name or AutomationId is the given one (see Match).
         public static Element Find(string target)
         {
             return Run(() => Match(Refresh(), target));
@@ -227,11 +235,31 @@ namespace Android.StandIn
             {
                 var picker = Get<Picker>(target);
                 var index = picker.Items.ToList().FindIndex(i => Same(i, item));
-                picker.SelectedIndex = index >= 0 ? index : throw new InvalidOperationException("'" + item + "' is not an item of " + target);
+                picker.SelectedIndex = index >= 0 ? index : throw new InvalidOperationException("'" + item + "' is not an item of " + target + ": " + string.Join(", ", picker.Items));
             });
         }
 
-        public static void PullToRefresh(string target) => Run(() => Get<ListView>(target).BeginRefresh());
+        // The user pulls the shown list down to refresh it.
+        public static void PullToRefresh()
+        {
+            Run(() =>
+            {
+                var walk = Refresh();
+                (walk.Elements.OfType<ListView>().FirstOrDefault(l => l.IsPullToRefreshEnabled) ?? throw NotShown("a list to refresh", walk)).BeginRefresh();
+            });
+        }
+
+        // The user's finger across the shown carousel: to the left shows the next page, to the right the one before.
+        public static void Swipe(bool left)
+        {
+            Run(() =>
+            {
+                var walk = Refresh();
+                var carousel = walk.Elements.OfType<CarouselViewControl>().FirstOrDefault() ?? throw NotShown("a carousel", walk);
+                var last = (carousel.ItemsSource?.Cast<object>().Count() ?? 1) - 1;
+                carousel.Position = Math.Max(0, Math.Min(last, carousel.Position + (left ? 1 : -1)));
+            });
+        }
 
         // The back button: closes a dialog or the flyout drawer, then asks the page, then pops a modal page, then leaves the app.
         public static void Back()
@@ -430,11 +458,12 @@ namespace Android.StandIn
             walk.Lines.Add("---- " + (Innermost(root)?.GetType().Name ?? "home screen") + " ----");
             Visit(root, walk);
             root?.Layout(new Rectangle(0, 0, ScreenWidth, ScreenHeight));
-            foreach (var canvas in walk.Canvases.Where(painted.Add))
+            foreach (var canvas in walk.Canvases.Where(c => !painted.ContainsKey(c)))
             {
+                painted[canvas] = false;
                 try
                 {
-                    paints[canvas.GetType()].Invoke(canvas, null);
+                    painted[canvas] = (bool)paints[canvas.GetType()].Invoke(canvas, null);
                 }
                 catch (TargetInvocationException ex)
                 {
@@ -545,6 +574,7 @@ namespace Android.StandIn
         {
             var outer = walk.Row;
             walk.Row = new List<string>();
+            var first = walk.Elements.Count;
             Visit(cell, walk);
             if (cell is ViewCell viewCell && viewCell.View != null)
             {
@@ -554,6 +584,7 @@ namespace Android.StandIn
             if (walk.Row.Count > 0)
             {
                 walk.Lines.Add(mark + string.Join(" | ", walk.Row));
+                walk.Elements.Skip(first).ToList().ForEach(e => walk.RowOf[e] = walk.Lines.Last());
             }
             walk.Row = outer;
         }
@@ -570,8 +601,25 @@ namespace Android.StandIn
                 case Picker picker: return "<" + (picker.SelectedIndex >= 0 ? picker.Items[picker.SelectedIndex] : picker.Title) + " v>";
                 case ActivityIndicator indicator: return indicator.IsRunning ? "(busy)" : null;
                 case TextCell cell: return string.IsNullOrEmpty(cell.Detail) ? cell.Text : cell.Text + " / " + cell.Detail;
-                default: return null;
+                // A picture that answers a tap shows by its icon's name, a canvas that drew something as a mark.
+                default: return Icon(element) is string icon ? "[" + icon + "]" : element is View view && painted.TryGetValue(view, out var drew) && drew ? "●" : null;
             }
+        }
+
+        // The name of a picture's icon file ("welviTec.Images.close.svg" is "close") where a tap on the picture, or on a layout
+        // around it, is answered.
+        static string Icon(Element element)
+        {
+            var file = element is Image image ? (image.Source as FileImageSource)?.File : element.GetType().GetProperty("ResourceId")?.GetValue(element) as string;
+            for (var e = element; file != null && e is View view; e = e.Parent)
+            {
+                if (view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+                {
+                    var name = Path.GetFileNameWithoutExtension(file);
+                    return name.Substring(name.LastIndexOf('.') + 1);
+                }
+            }
+            return null;
         }
 
         static string Transform(string text, TextTransform transform)
@@ -579,19 +627,41 @@ namespace Android.StandIn
             return transform == TextTransform.Uppercase ? text?.ToUpperInvariant() : transform == TextTransform.Lowercase ? text?.ToLowerInvariant() : text;
         }
 
+        // Where several show the same, "TARGET 2" is the second of them and "TARGET in TEXT" the one whose row shows TEXT.
         static Element Match(Walk walk, string target, Func<Element, bool> fits = null)
         {
-            string Raw(Element e) => e is Label l ? l.FormattedText?.ToString() ?? l.Text : e is Button b ? b.Text : e is Picker p ? p.Title : e is TextCell c ? c.Text : null;
-            var shown = walk.Elements.Where(fits ?? (e => true)).ToList();
-            return shown.FirstOrDefault(e => e.StyleId == target || e.AutomationId == target || Same(Raw(e), target)
-                    || e is Entry entry && Same(entry.Placeholder, target) || e is Editor editor && Same(editor.Placeholder, target) || e is InputView input && Same(input.Text, target))
-                ?? walk.Elements.Select(e => NameScope.GetNameScope(e)?.FindByName(target) as Element).FirstOrDefault(shown.Contains);
+            var found = Matches(walk, target, fits);
+            var numbered = Regex.Match(target, @"^(.+) (\d+)$");
+            var within = target.Split(new[] { " in " }, 2, StringSplitOptions.None);
+            if (found.Count == 0 && numbered.Success)
+            {
+                found = Matches(walk, numbered.Groups[1].Value, fits).Skip(int.Parse(numbered.Groups[2].Value) - 1).ToList();
+            }
+            else if (found.Count == 0 && within.Length == 2)
+            {
+                found = Matches(walk, within[0], fits).Where(e => walk.RowOf.TryGetValue(e, out var row) && row.IndexOf(within[1].Trim(), StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+            }
+            return found.FirstOrDefault();
         }
 
+        // What is shown under that name, the text typed or picked in a field last.
+        static List<Element> Matches(Walk walk, string target, Func<Element, bool> fits)
+        {
+            string Raw(Element e) => e is Label l ? l.FormattedText?.ToString() ?? l.Text : e is Button b ? b.Text : e is Picker p ? p.Title : e is TextCell c ? c.Text : Icon(e);
+            var shown = walk.Elements.Where(fits ?? (e => true)).ToList();
+            return shown.Where(e => e.StyleId == target || e.AutomationId == target || Same(Raw(e), target)
+                    || e is Entry entry && Same(entry.Placeholder, target) || e is Editor editor && Same(editor.Placeholder, target))
+                .Concat(walk.Elements.Select(e => NameScope.GetNameScope(e)?.FindByName(target) as Element).Where(shown.Contains))
+                .Concat(shown.Where(e => e is InputView input && Same(input.Text, target) || e is Picker picker && picker.SelectedIndex >= 0 && Same(picker.Items[picker.SelectedIndex], target)))
+                .Distinct().ToList();
+        }
+
+        // A switch, field or picker with no name of its own is reached by the label shown just before it.
         static T Get<T>(string target) where T : Element
         {
             var walk = Refresh();
-            return Match(walk, target, e => e is T) as T ?? throw NotShown(target, walk);
+            var label = Match(walk, target, e => e is Label);
+            return Match(walk, target, e => e is T) as T ?? (label == null ? null : walk.Elements.Skip(walk.Elements.IndexOf(label) + 1).OfType<T>().FirstOrDefault()) ?? throw NotShown(target, walk);
         }
 
         static bool Same(string text, string target)
@@ -663,6 +733,7 @@ namespace Android.StandIn
             public readonly List<Element> Elements = new List<Element>();
             public readonly List<View> Canvases = new List<View>();
             public readonly List<AWebView> WebViews = new List<AWebView>();
+            public readonly Dictionary<Element, string> RowOf = new Dictionary<Element, string>();
             public NavigationPage Bar;
             public List<string> Row;
 

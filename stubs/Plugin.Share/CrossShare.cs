@@ -1,4 +1,4 @@
-// Stands in for Xam.Plugin.Share: instead of opening the share sheet it keeps each message in Shared.
+// Stands in for Xam.Plugin.Share: instead of opening the share sheet it prints each message on the device's screen and keeps it in Shared.
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Plugin.Share.Abstractions;
@@ -20,6 +20,8 @@ namespace Plugin.Share
             {
                 Shared.Add(message);
             }
+
+            System.Console.WriteLine("device: share sheet: " + message.Text + " " + message.Url);
 
             return Task.FromResult(true);
         }

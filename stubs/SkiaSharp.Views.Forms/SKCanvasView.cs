@@ -24,7 +24,8 @@ namespace SkiaSharp.Views.Forms
             }
         }
 
-        public void Paint()
+        // Paints the view and tells whether anything was drawn on it.
+        public bool Paint()
         {
             int Side(double laidOut, double request) => (int)Math.Ceiling(laidOut > 0 ? laidOut : request > 0 ? request : 24);
 
@@ -33,6 +34,15 @@ namespace SkiaSharp.Views.Forms
             {
                 painted = true;
                 OnPaintSurface(new SKPaintSurfaceEventArgs(surface, info));
+                foreach (var value in surface.PeekPixels().GetPixelSpan())
+                {
+                    if (value != 0)
+                    {
+                        return true;
+                    }
+                }
+
+                return false;
             }
         }
     }
