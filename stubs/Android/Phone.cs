@@ -566,7 +566,9 @@ namespace Android.StandIn
                 {
                     cells[index] = cell = items[index];
                 }
-                Row(cell, "- ", walk);
+                // A row whose colour stands out from its list's is highlighted.
+                var highlighted = cell is ViewCell row && row.View != null && row.View.BackgroundColor != Color.Default && row.View.BackgroundColor != ((ListView)cell.Parent).BackgroundColor;
+                Row(cell, highlighted ? "> " : "- ", walk);
             }
         }
 
