@@ -109,7 +109,7 @@ namespace welviTec.Droid
                 });
                 t.Start();
 
-                MessagingCenter.Unsubscribe<string>(this, "CheckForAccount");
+                MessagingCenter.Unsubscribe<App>(this, "CheckForAccount");
             });
 
             // Saving and deleting the token also run off the UI thread.

@@ -16,7 +16,7 @@ namespace welviTec.Droid
             if (!HandleUri(uri))
             {
                 view.StopLoading();
-                return false;
+                return true;
             }
 
             view.LoadUrl(uri);
@@ -29,7 +29,7 @@ namespace welviTec.Droid
             if (!HandleUri(url))
             {
                 view.StopLoading();
-                return false;
+                return true;
             }
             view.LoadUrl(url);
             return true;
