@@ -118,37 +118,40 @@ namespace welviTec
 
             var uri = new Uri(requestUri);
 
-            var response = await client.GetAsync(uri);
-
-            if (response.IsSuccessStatusCode)
+            // The client and its response are released once the token has been read.
+            using (client)
+            using (var response = await client.GetAsync(uri))
             {
-                string resultStr = await response.Content.ReadAsStringAsync();
-
-                if (App.base_url.Contains("ngrok"))
+                if (response.IsSuccessStatusCode)
                 {
-                    serializerSettings = new JsonSerializerSettings
+                    string resultStr = await response.Content.ReadAsStringAsync();
+
+                    if (App.base_url.Contains("ngrok"))
                     {
-                        DateTimeZoneHandling = DateTimeZoneHandling.Utc,
-                        DateFormatString = "dd'/'MM'/'yyyy HH:mm:ss zzz"
-                    };
+                        serializerSettings = new JsonSerializerSettings
+                        {
+                            DateTimeZoneHandling = DateTimeZoneHandling.Utc,
+                            DateFormatString = "dd'/'MM'/'yyyy HH:mm:ss zzz"
+                        };
+                    }
+                    else
+                    {
+                        serializerSettings = new JsonSerializerSettings
+                        {
+                            DateTimeZoneHandling = DateTimeZoneHandling.Utc,
+                        };
+                    }
+
+                    Model.Token token = JsonConvert.DeserializeObject<Model.Token>(resultStr, serializerSettings);
+
+                    token.external_refresh_token = externalRefreshToken;
+
+                    return token;
                 }
                 else
                 {
-                    serializerSettings = new JsonSerializerSettings
-                    {
-                        DateTimeZoneHandling = DateTimeZoneHandling.Utc,
-                    };
+                    return null;
                 }
-
-                Model.Token token = JsonConvert.DeserializeObject<Model.Token>(resultStr, serializerSettings);
-
-                token.external_refresh_token = externalRefreshToken;
-
-                return token;
-            }
-            else
-            {
-                return null;
             }
         }
 

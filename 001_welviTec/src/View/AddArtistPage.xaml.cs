@@ -140,9 +140,9 @@ namespace welviTec.View
                     await Navigation.PopAsync();
                 });
 
-            // Runs after every add attempt, including Forbidden and error responses, not only
-            // successful ones.
-            if (!App.IsDebugMode)
+            // Counts only an add that succeeded; a Forbidden attempt is counted once its retry
+            // succeeds.
+            if (result.StatusCode == HttpStatusCode.OK && !App.IsDebugMode)
             {
                 Analytics.TrackEvent("Artist Added", new Dictionary<string, string>
                 {
