@@ -29,6 +29,10 @@ namespace welviTec.Tests
         {
             User.Start();
             User.Tap("Log in with Spotify");
+            // A connection that drops and comes back leaves the sign-in page open.
+            Phone.WaitFor("Allow");
+            Phone.Online = false;
+            Phone.Online = true;
             User.Tap("new");
             User.Tap("Allow");
             Phone.WaitFor("Account connected");

@@ -76,6 +76,13 @@ namespace welviTec.Tests
             Assert.Equal("", Convert(new ArtistListConverter(), null));
         }
 
+        [Fact]
+        public void UppercaseKeepsAMissingTextMissing()
+        {
+            Assert.Equal("LOG IN", Convert(new UppercaseConverter(), "Log in"));
+            Assert.Null(Convert(new UppercaseConverter(), null));
+        }
+
         [Theory]
         [InlineData(0, "m", "Never")]
         [InlineData(1, "w", "1 weeks")]

@@ -65,6 +65,8 @@ namespace welviTec.Tests
 
             User.Open(AppResources.YourTopFestivals);
             Phone.WaitFor("Northfield Festival");
+            var offMainThread = false;
+            ((FestivalChartPageViewModel)Phone.CurrentPage.BindingContext).PropertyChanged += (s, e) => offMainThread |= System.Threading.Thread.CurrentThread.Name != "main";
             User.Call(HttpMethod.Post, "/api/artists/add/", token, "{\"ProviderArtistId\":\"ar1007\"}");
             service.OnMessageReceived(Push("New release", "Maple Run: Paper Lanterns", "NEWRELEASES"));
             Assert.Equal(("default", "New release"), Phone.Notifications.Select(n => (n.ChannelId, n.Title)).Single());
@@ -74,6 +76,7 @@ namespace welviTec.Tests
             service.OnMessageReceived(Push("Festivals", "A new festival for you", "FESTIVALS"));
             Assert.Equal("festivals", Phone.Notifications.Single().ChannelId);
             Phone.WaitFor("Waldklang");
+            Assert.False(offMainThread);
         }
     }
 }

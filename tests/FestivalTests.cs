@@ -83,6 +83,13 @@ namespace welviTec.Tests
             User.Tap("Festicket.com");
             User.Tap("Zandvoort, " + new System.Globalization.RegionInfo("NL").DisplayName);
             Assert.Equal(new[] { "https://tickets.example/dunes-open-air?referrer=rennozo", "https://maps.google.com/?q=52.3712,4.5311&ll=52.3712,4.5311&z=11" }, Phone.OpenedUris.TakeLast(2).Select(u => u.ToString()));
+
+            // A refresh the server refuses leaves the chart empty.
+            Phone.Tap("←");
+            Phone.WaitUntil(() => Phone.CurrentPage is View.FestivalChartPage);
+            Phone.Run(() => App.Current.Token.access_token = "refused");
+            Phone.PullToRefresh();
+            Phone.WaitUntil(() => ((ViewModel.FestivalChartPageViewModel)Phone.CurrentPage.BindingContext).NoResults);
             Assert.Empty(Phone.Errors);
         }
     }

@@ -87,6 +87,12 @@ namespace welviTec.Tests
         public void MenuOpensEachSectionAndItsRowFollowsThePageShown()
         {
             User.StartSignedIn();
+            // Home chosen again before any other section keeps the page shown.
+            var detail = Phone.Run(() => ((FlyoutPage)App.Current.MainPage).Detail);
+            Phone.Tap("≡");
+            User.Tap(Home);
+            Phone.WaitUntil(() => !((FlyoutPage)App.Current.MainPage).IsPresented);
+            Assert.Same(detail, Phone.Run(() => ((FlyoutPage)App.Current.MainPage).Detail));
             var sections = new[] { (NewReleases, typeof(ReleaseListPage)), (UpcomingReleases, typeof(UpcomingReleasesPage)), (YourTopFestivals, typeof(FestivalChartPage)), (YourArtists, typeof(ArtistListPage)),
                 (YourPlaylist, typeof(PlaylistPage)), (Settings, typeof(SettingsPage)), (HelpAndFeedback, typeof(HelpPage)), (Home, typeof(HomePage)) };
             foreach (var (row, page) in sections)

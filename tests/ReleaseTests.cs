@@ -5,6 +5,7 @@ using Android.StandIn;
 using Plugin.Share;
 using welviTec.Resources;
 using welviTec.View;
+using welviTec.ViewModel;
 using Xunit;
 
 namespace welviTec.Tests
@@ -54,6 +55,13 @@ namespace welviTec.Tests
                 "- " + DateTime.Today.AddDays(6).ToString("d MMM yyyy") + " | In 6 days | Harbour Lights | The Quiet Harbours | 3 tracks",
                 "- " + DateTime.Today.AddDays(21).ToString("d MMM yyyy") + " | Static Bloom | Deluxe | Northbound Static | 4 tracks"
             }, rows);
+
+            // A refresh the server refuses keeps the list.
+            Phone.Run(() => App.Current.Token.access_token = "refused");
+            Phone.PullToRefresh();
+            Phone.WaitUntil(() => ((UpcomingReleasesPageViewModel)Phone.CurrentPage.BindingContext).LoadError);
+            Assert.Contains("Static Bloom", Phone.Screen);
+            Assert.Empty(Phone.Errors);
         }
     }
 }

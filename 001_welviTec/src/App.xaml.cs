@@ -44,10 +44,10 @@ namespace welviTec
         public static bool IsDebugMode;
         public static bool FirstStart;
 
-        public string NewReleasesNotificationChannelName = AppResources.NotificationChannelNameNewReleases;
-        public string UpcomingReleasesNotificationChannelName = AppResources.NotificationChannelNameUpcomingReleases;
-        public string FestivalsNotificationChannelName = AppResources.NotificationChannelNameFestivals;
-        public string GeneralNotificationChannelName = AppResources.NotificationChannelNameGeneral;
+        public string NewReleasesNotificationChannelName => AppResources.NotificationChannelNameNewReleases;
+        public string UpcomingReleasesNotificationChannelName => AppResources.NotificationChannelNameUpcomingReleases;
+        public string FestivalsNotificationChannelName => AppResources.NotificationChannelNameFestivals;
+        public string GeneralNotificationChannelName => AppResources.NotificationChannelNameGeneral;
 
         public static string DevicePlatform
         {

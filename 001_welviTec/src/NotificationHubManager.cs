@@ -26,6 +26,10 @@ namespace welviTec
         {
             string regId = await RetrieveRegistrationIdOrRequestNewOneAsync();
 
+            // An empty id means the request for one failed, as in the retry below.
+            if (regId == "")
+                return;
+
             string platform;
 
             if (Device.RuntimePlatform == "iOS")

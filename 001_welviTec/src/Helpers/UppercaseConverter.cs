@@ -7,7 +7,7 @@ namespace welviTec.Helpers
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            return ((string)value).ToUpper(culture);
+            return ((string)value)?.ToUpper(culture);
         }
 
         /// <summary>
@@ -15,6 +15,6 @@ namespace welviTec.Helpers
         /// original casing.
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) =>
-            ((string)value).ToUpper(culture);
+            ((string)value)?.ToUpper(culture);
     }
 }

@@ -124,8 +124,11 @@ namespace welviTec.Images
             // translate the rendering area to the center
             evt.Surface.Canvas.Translate(-bounds.MidX, -bounds.MidY);
 
-            // draw
-            evt.Surface.Canvas.DrawPicture(this.svg.Picture);
+            // draw, in Color once it is set
+            using (var paint = IsSet(ColorProperty) ? new SKPaint { ColorFilter = SKColorFilter.CreateBlendMode(this.Color.ToSKColor(), SKBlendMode.SrcIn) } : null)
+            {
+                evt.Surface.Canvas.DrawPicture(this.svg.Picture, paint);
+            }
         }
         
         private SKMatrix CalculateScale(SKImageInfo info)

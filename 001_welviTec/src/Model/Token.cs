@@ -46,7 +46,7 @@ namespace welviTec.Model
             int intExpires = 0;
 
             // A missing or non-numeric expires_in leaves the value at 0 without failing.
-            if (int.TryParse(temp.expires_in.ToString(), out intExpires))
+            if (int.TryParse((string)temp.expires_in?.ToString(), out intExpires))
             {
                 expires_in = intExpires;
             }
@@ -54,7 +54,7 @@ namespace welviTec.Model
             DateTime issuedTimestamp;
             // Parsed with the current culture; if parsing fails, issued stays at
             // DateTime.MinValue.
-            if (DateTime.TryParse(temp.issued.ToString(), out issuedTimestamp))
+            if (DateTime.TryParse((string)temp.issued?.ToString(), out issuedTimestamp))
             {
                 issued = issuedTimestamp;
                 // The parsed value is treated as UTC so later comparisons against UTC now are not
@@ -63,7 +63,7 @@ namespace welviTec.Model
             }
 
             DateTime expiresTimestamp;
-            if (DateTime.TryParse(temp.expires.ToString(), out expiresTimestamp))
+            if (DateTime.TryParse((string)temp.expires?.ToString(), out expiresTimestamp))
             {
                 expires = expiresTimestamp;
                 this.expires = DateTime.SpecifyKind(this.expires, DateTimeKind.Utc);

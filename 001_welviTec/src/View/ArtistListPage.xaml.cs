@@ -285,14 +285,15 @@ namespace welviTec.View
 
             canvas.Clear();
 
-            SKPaint paint = new SKPaint
+            using (SKPaint paint = new SKPaint
             {
                 IsAntialias = true,
                 Style = SKPaintStyle.Fill,
                 Color = Color.FromHex("#7291a3").ToSKColor()
-            };
-
-            canvas.DrawCircle(info.Width / 2, info.Height / 2, info.Width / 2, paint);
+            })
+            {
+                canvas.DrawCircle(info.Width / 2, info.Height / 2, info.Width / 2, paint);
+            }
         }
 
         protected override void OnAppearing()

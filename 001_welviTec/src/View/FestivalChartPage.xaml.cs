@@ -178,18 +178,19 @@ namespace welviTec.View
             canvas.Clear();
 
             // Setup Paint
-            SKPaint sKPaint = new SKPaint
+            using (SKPaint sKPaint = new SKPaint
             {
                 IsAntialias = true,
                 Style = SKPaintStyle.Fill,
                 Color = Color.FromHex("#dc0000").ToSKColor()
-            };
-
-            // Draw Circle
-            canvas.DrawCircle((int)(info.Width / 2),
-                (int)(info.Height / 2),
-                (int)(info.Width / 2),
-                sKPaint);
+            })
+            {
+                // Draw Circle
+                canvas.DrawCircle((int)(info.Width / 2),
+                    (int)(info.Height / 2),
+                    (int)(info.Width / 2),
+                    sKPaint);
+            }
         }
 
 		protected override async void OnAppearing()
@@ -226,9 +227,8 @@ namespace welviTec.View
             else
             {
                 vm.Festivals = App.Festivals;
-                // ProcessFestivalList runs on a worker thread so the page stays responsive while
-                // the shared list is processed.
-                await Task.Run(() => vm.ProcessFestivalList());
+                // ProcessFestivalList runs on the main thread, as it changes the bound lists.
+                await vm.ProcessFestivalList();
             }
             // Debug runs are kept out of the analytics event.
             if (!App.IsDebugMode)

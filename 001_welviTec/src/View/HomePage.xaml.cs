@@ -89,17 +89,18 @@ namespace welviTec.View
             canvas.Clear();
 
             // the circle
-            var fillPaint = new SKPaint
+            using (var fillPaint = new SKPaint
             {
                 IsAntialias = true,
                 Style = SKPaintStyle.Fill,
                 Color = Color.FromHex("#26ffffff").ToSKColor()
-            };
-
-            // The radius is half the width, so the circle fills the canvas width; on a 200 × 120
-            // canvas it is centred at (100, 60) with radius 100 and is clipped at the top and
-            // bottom.
-            canvas.DrawCircle(info.Width / 2, info.Height / 2, info.Width / 2, fillPaint);
+            })
+            {
+                // The radius is half the width, so the circle fills the canvas width; on a 200 × 120
+                // canvas it is centred at (100, 60) with radius 100 and is clipped at the top and
+                // bottom.
+                canvas.DrawCircle(info.Width / 2, info.Height / 2, info.Width / 2, fillPaint);
+            }
 
             // show icon
             releasesIcon.IsVisible = true;

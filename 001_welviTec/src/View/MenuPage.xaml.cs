@@ -41,20 +41,6 @@ namespace welviTec.View
                 new HomeMenuItem{ Title = AppResources.Logout, MenuType = MenuType.Logout, Icon="welviTec.Images.menulogout.svg" },
             };
 
-            // The XAML also wires ItemTapped to MenuItemTapped, so a tap runs both handlers and
-            // NavigateAsync is called twice for the same item.
-            ListViewMenu.ItemTapped += async (sender, e) =>
-            {
-                // A tap can arrive before SelectedItem is set; without this guard the cast below
-                // would dereference null.
-                if(ListViewMenu.SelectedItem == null) {
-                    return;
-                }
-
-                HandleSelection((HomeMenuItem)ListViewMenu.SelectedItem);            
-                await this.root.NavigateAsync(((HomeMenuItem)ListViewMenu.SelectedItem).MenuType);
-            };
-
             // Lets the home screen open a section: the menu highlight is updated first so it
             // matches the page being shown.
             MessagingCenter.Subscribe<HomePageViewModel> (this, "DisplayPlaylistFromHome", async (sender) => {

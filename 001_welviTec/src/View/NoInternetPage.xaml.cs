@@ -1,3 +1,4 @@
+using System.Linq;
 using welviTec.ViewModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -20,9 +21,9 @@ namespace welviTec.View
 
             Plugin.Connectivity.CrossConnectivity.Current.ConnectivityChanged += (sender, args) =>
              {
-                 // Only a change to connected closes the page; a change that leaves the device
-                 // offline keeps it shown.
-                 if (Plugin.Connectivity.CrossConnectivity.Current.IsConnected)
+                 // Only a change to connected closes the page, and only while it is the modal
+                 // shown on top; a change that leaves the device offline keeps it shown.
+                 if (Plugin.Connectivity.CrossConnectivity.Current.IsConnected && App.Current.MainPage.Navigation.ModalStack.LastOrDefault() == this)
 					 App.Current.MainPage.Navigation.PopModalAsync();
              };
         }

@@ -22,13 +22,14 @@ namespace welviTec.View
 
         public ReleasePage()
 		{
-            ReleasePageViewModel vm = new ReleasePageViewModel();
+            vm = new ReleasePageViewModel();
 
             InitializeComponent();
 
             // Set dummy title icon
             NavigationPage.SetTitleIcon(this, "dummyicon.png");
 
+            BindingContext = vm;
             vm.PropertyChanged += OnViewModelPropertyChanged;
         }
 

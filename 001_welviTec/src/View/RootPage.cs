@@ -96,10 +96,14 @@ namespace welviTec.View
 
 
 
-            // Pages.Count is 1 only on the first navigation, so the first page chosen becomes the
-            // root of a new navigation page; every later choice pushes onto that same stack.
+            // The first page chosen becomes the root of a new navigation page, once: while it is
+            // the only page, choosing it again only closes the menu. Every later choice pushes onto
+            // that same stack.
             if (Pages.Count == 1)
-                Detail = new Controls.CustomNavigationPage(newPage);
+            {
+                if (Detail == null)
+                    Detail = new Controls.CustomNavigationPage(newPage);
+            }
             else
             {
                 //only one instance of the item should be allowed in the backstack

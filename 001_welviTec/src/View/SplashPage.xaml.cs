@@ -12,9 +12,9 @@ namespace welviTec.View
         public SplashPage()
         {
             InitializeComponent();
-            // Starts hiding the image as soon as the page is built so it is transparent before the
-            // fade-in; this 250 ms fade is not awaited and runs alongside the one in OnAppearing.
-            splashbackgr.FadeTo(0, 250);
+            // The image is hidden as soon as the page is built so it is transparent before the
+            // fade-in in OnAppearing.
+            splashbackgr.Opacity = 0;
         }
 
 

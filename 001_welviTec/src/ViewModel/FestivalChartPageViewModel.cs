@@ -389,6 +389,7 @@ namespace welviTec.ViewModel
 
 		List<int> NewFestivalDBEntries;
 
+		bool loadingFestivals;
 		Command loadFestivalsCommand;
 		/// <summary>
 		/// All three commands are disabled while IsBusy. ChangeCanExecute re-reads that state.
@@ -427,13 +428,10 @@ namespace welviTec.ViewModel
 
 
 			// Another component can ask for a refresh from App.Festivals without a new request.
-			// The reload runs on a separate task, and the subscriber does not wait for it.
-			MessagingCenter.Subscribe<FestivalManager>(this, "ReloadFestivals", (sender) => {
-				Task task = new Task(() =>
-				{
-					ReloadFestivals();
-				});
-				task.Start();
+			// It is sent on the main thread, and a load of this view model's own shows its own result.
+			MessagingCenter.Subscribe<FestivalManager>(this, "ReloadFestivals", async (sender) => {
+				if (!loadingFestivals)
+					await ReloadFestivals();
 			});
 		}
 
@@ -442,14 +440,21 @@ namespace welviTec.ViewModel
 			Festivals = App.Festivals;
 			// IsBusy is cleared here so the commands can run again after an outside reload.
 			IsBusy = false;
-			await ProcessFestivalList();
+			try
+			{
+				await ProcessFestivalList();
+			}
+			catch
+			{
+				LoadError = true;
+			}
 		}
 
 		public async Task ExecuteLoadFestivalsCommand()
 		{
 			if (IsBusy)
 				return;
-			IsBusy = true;
+			IsBusy = loadingFestivals = true;
 			LoadFestivalsCommand.ChangeCanExecute();
 			
 			LoadError = false;
@@ -465,7 +470,7 @@ namespace welviTec.ViewModel
 				var client = new OAuthClient();
 
 				var response = await client.SendGetRequest(App.Current.Token.access_token, url);
-				if (response != null)
+				if (!string.IsNullOrEmpty(response))
 				{
 					Festivals = JsonConvert.DeserializeObject<ObservableCollection<FestivalChartResult>>(response);
 					App.Festivals = Festivals;
@@ -481,6 +486,7 @@ namespace welviTec.ViewModel
 			// This runs even after an error, so the heading and empty state always match the
 			// current list.
 			await ProcessFestivalList();
+			loadingFestivals = false;
 		}
 
 		public async Task ProcessFestivalList()

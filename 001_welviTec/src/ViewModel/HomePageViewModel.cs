@@ -664,9 +664,8 @@ namespace welviTec.ViewModel
                     if (HomeStats.TopFestivals != null)
                     {
                         TopFestivals = HomeStats.TopFestivals;
-                        // A non-null TopFestivals must hold at least one entry with an ArtistCount
-                        // value.
-                        TopFestivalArtistCount = TopFestivals[0].ArtistCount.Value;
+                        // An empty list, or a first entry without an ArtistCount, counts 0.
+                        TopFestivalArtistCount = TopFestivals.Count > 0 ? TopFestivals[0].ArtistCount ?? 0 : 0;
                     }
                     else
                     {

@@ -53,7 +53,10 @@ namespace welviTec.ViewModel
                 _noResults = value;
                 OnPropertyChanged(nameof(NoResults));
                 if (value && !CrossConnectivity.Current.IsConnected)
+                {
+                    CrossConnectivity.Current.ConnectivityChanged -= HandleConnectionEvent;
                     CrossConnectivity.Current.ConnectivityChanged += HandleConnectionEvent;
+                }
             }
         }
 

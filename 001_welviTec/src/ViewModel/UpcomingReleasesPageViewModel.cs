@@ -72,7 +72,8 @@ namespace welviTec.ViewModel
                     {
                         // Subscribes only when the list came back empty while offline;
                         // HandleConnectionEvent reloads and unsubscribes once the connection
-                        // returns. Each offline empty result adds another handler.
+                        // returns. A handler left by an earlier offline result is replaced.
+                        CrossConnectivity.Current.ConnectivityChanged -= HandleConnectionEvent;
                         CrossConnectivity.Current.ConnectivityChanged += HandleConnectionEvent;
                     }
                 }
@@ -217,8 +218,8 @@ namespace welviTec.ViewModel
                 OAuthClient client = new OAuthClient();
                 String str = await client.SendGetRequest(App.Current.Token.access_token, "/api/releases/upcoming/");
                 // On failure the previous list is kept, since the assignment happens only after a
-                // successful request and parse.
-                ReleaseGroupList = JsonConvert.DeserializeObject<ObservableCollection<UpcomingReleaseGroup>>(str);
+                // successful request and parse; an empty body (an HTTP error) parses to no list.
+                ReleaseGroupList = JsonConvert.DeserializeObject<ObservableCollection<UpcomingReleaseGroup>>(str) ?? throw new JsonSerializationException("The response holds no release list.");
             }
             catch
             {
@@ -231,7 +232,7 @@ namespace welviTec.ViewModel
 
             IsBusy = false;
             LoadUpcomingReleasesCommand.ChangeCanExecute();
-            // Runs after IsBusy is cleared; if the response parses to null, this line throws.
+            // Runs after IsBusy is cleared.
             NoResults = ReleaseGroupList.Count == 0;
         }
 
