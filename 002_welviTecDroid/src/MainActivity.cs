@@ -71,7 +71,7 @@ namespace welviTec.Droid
             // from App.Current.
             LoadApplication(new App());
 
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 String[] permissions = { Android.Manifest.Permission.PostNotifications };
 
@@ -139,7 +139,7 @@ namespace welviTec.Droid
 
         void CreateNotificationChannels()
         {
-            NotificationImportance importance = global::Android.App.NotificationImportance.Default;
+            NotificationImportance importance = NotificationImportance.Default;
             NotificationManager notificationManager = (NotificationManager)this.GetSystemService(Android.Content.Context.NotificationService);
             // All four channels share the same importance, a badge and full lock-screen
             // visibility.

@@ -64,7 +64,7 @@ namespace welviTec.Droid
 
 			// Channels exist only from API 26. These ids must match those created in
 			// MainActivity.CreateNotificationChannels; any unrecognised type goes to "general".
-			if ((int)Build.VERSION.SdkInt >= 26)
+			if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
 			{
                 if (notificationType.ToUpper() == "NEWRELEASES")
                 {

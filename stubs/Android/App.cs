@@ -237,6 +237,7 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
+        O = 26,
         Tiramisu = 33
     }
 
