@@ -32,7 +32,7 @@ namespace welviTec
 
             string platform;
 
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 platform = "apns";
             }
@@ -89,7 +89,7 @@ namespace welviTec
 
             HttpClient client;
 
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 int i = App.AndroidBuildVersionCode;
 
@@ -137,7 +137,7 @@ namespace welviTec
                 {
                     HttpClient client;
 
-                    if (Device.RuntimePlatform == "Android")
+                    if (Device.RuntimePlatform == Device.Android)
                     {
                         int i = App.AndroidBuildVersionCode;
 

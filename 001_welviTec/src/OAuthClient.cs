@@ -24,7 +24,7 @@ namespace welviTec
         public OAuthClient()
         {
             // Android API levels below 21 get an explicitly built HttpClientHandler.
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 int i = App.AndroidBuildVersionCode;
                 

@@ -98,7 +98,7 @@ namespace welviTec
 
             HttpClient client;
 
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 int i = App.AndroidBuildVersionCode;
 

@@ -30,7 +30,7 @@ namespace welviTec.View
             this.BindingContext = vm;
 
             // start loading on iOS
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 OnAppearing();
             }
