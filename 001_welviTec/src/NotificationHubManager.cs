@@ -91,8 +91,6 @@ namespace welviTec
 
             if (Device.RuntimePlatform == Device.Android)
             {
-                int i = App.AndroidBuildVersionCode;
-
                 // Android API levels below 21 get an explicitly built HttpClientHandler; later
                 // levels and other platforms use the default constructor.
                 if (App.AndroidBuildVersionCode < 21)
@@ -139,8 +137,6 @@ namespace welviTec
 
                     if (Device.RuntimePlatform == Device.Android)
                     {
-                        int i = App.AndroidBuildVersionCode;
-
                         if (App.AndroidBuildVersionCode < 21)
                         {
                             client = new HttpClient(new HttpClientHandler());

@@ -26,8 +26,6 @@ namespace welviTec
             // Android API levels below 21 get an explicitly built HttpClientHandler.
             if (Device.RuntimePlatform == Device.Android)
             {
-                int i = App.AndroidBuildVersionCode;
-                
                 if (App.AndroidBuildVersionCode < 21)
                 {
                     client = new HttpClient(new HttpClientHandler());

@@ -91,7 +91,6 @@ namespace welviTec
         /// </summary>
         public async Task<Model.Token> GetLocalAccessToken(string provider, string externalAccessToken, string externalRefreshToken)
         {
-            string result = string.Empty;
             string requestUri = App.base_url + "/api/account/ObtainLocalAccessToken/?provider=" + provider + "&externalaccesstoken=" + externalAccessToken;
 
             JsonSerializerSettings serializerSettings;
@@ -100,8 +99,6 @@ namespace welviTec
 
             if (Device.RuntimePlatform == Device.Android)
             {
-                int i = App.AndroidBuildVersionCode;
-
                 if (App.AndroidBuildVersionCode < 21)
                 {
                     client = new HttpClient(new HttpClientHandler());

@@ -27,7 +27,7 @@ namespace welviTec.Resources
             if ((Device.RuntimePlatform == Device.iOS) || (Device.RuntimePlatform == Device.Android))
             {
                 ci = DependencyService.Get<ILocale>().GetCurrentCultureInfo();
-                App.Current.CultureInfo = ci.Name.ToString();
+                App.Current.CultureInfo = ci.Name;
             }
             else
             {

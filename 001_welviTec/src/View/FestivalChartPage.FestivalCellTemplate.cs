@@ -272,13 +272,13 @@ namespace welviTec.View
                 Padding = new Thickness(0, 0, 0, 16),
                 RowDefinitions =
                 {
-                    new RowDefinition { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto") },
-                    new RowDefinition { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto") },
-                    new RowDefinition { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("22") }
+                    new RowDefinition { Height = GridLength.Auto },
+                    new RowDefinition { Height = GridLength.Auto },
+                    new RowDefinition { Height = new GridLength(22) }
                 },
                 ColumnDefinitions =
                 {
-                    new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*") }
+                    new ColumnDefinition { Width = GridLength.Star }
                 }
             };
             // Each child goes into the row set on it earlier: header, then info, then the added

@@ -77,10 +77,10 @@ namespace welviTec.View
             };
             // The view model sends this message with the item to bring to the top; the list jumps
             // there without animation.
-            MessagingCenter.Subscribe<FestivalChartPageViewModel, FestivalChartResult>(this, "ScrollFestivalChartToTop", new Action<FestivalChartPageViewModel, FestivalChartResult>((sender, arg) =>
+            MessagingCenter.Subscribe<FestivalChartPageViewModel, FestivalChartResult>(this, "ScrollFestivalChartToTop", (sender, arg) =>
             {
                 festivalsListView.ScrollTo(arg, ScrollToPosition.Start, false);
-            }));
+            });
         }
 
         /// <summary>
@@ -186,9 +186,9 @@ namespace welviTec.View
             })
             {
                 // Draw Circle
-                canvas.DrawCircle((int)(info.Width / 2),
-                    (int)(info.Height / 2),
-                    (int)(info.Width / 2),
+                canvas.DrawCircle(info.Width / 2,
+                    info.Height / 2,
+                    info.Width / 2,
                     sKPaint);
             }
         }

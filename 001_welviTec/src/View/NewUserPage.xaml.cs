@@ -46,8 +46,6 @@ namespace welviTec.View
 
             try
             {
-                var tmp = (SettingsPageViewModel)sender;
-
                 if (vm.UserConfig.NewUser == false)
                 {
                     // Cleared before the await so a tick during the 1-second fade neither fetches

@@ -83,8 +83,8 @@ namespace welviTec.View
             settingsGridCont = new Grid();
             settingsGridCont.RowSpacing = 0;
             settingsGridCont.SetBinding(IsVisibleProperty, "SettingsVisible");
-            settingsGridCont.RowDefinitions.Add(new RowDefinition { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*") });
-            settingsGridCont.RowDefinitions.Add(new RowDefinition { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("83") });
+            settingsGridCont.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
+            settingsGridCont.RowDefinitions.Add(new RowDefinition { Height = new GridLength(83) });
 
             var scrollView = new ScrollView();
             Grid.SetRow(scrollView, 0);
@@ -418,7 +418,7 @@ namespace welviTec.View
         /// </summary>
         static string Translate(string key)
         {
-            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+            return (string)new TranslateExtension { Text = key }.ProvideValue(null);
         }
 
         static Label CreateHeadingLabel(string key)
