@@ -178,7 +178,7 @@ namespace welviTec.View
             canvas.Clear();
 
             // Setup Paint
-            using (SKPaint sKPaint = new SKPaint
+            using (SKPaint paint = new SKPaint
             {
                 IsAntialias = true,
                 Style = SKPaintStyle.Fill,
@@ -189,7 +189,7 @@ namespace welviTec.View
                 canvas.DrawCircle(info.Width / 2,
                     info.Height / 2,
                     info.Width / 2,
-                    sKPaint);
+                    paint);
             }
         }
 
