@@ -138,7 +138,7 @@ namespace welviTec.View
 
         public void OnTicketsTapped(object o, EventArgs e)
         {
-            Device.OpenUri(new Uri(vm.FestivalChartResult.Festival.PackagesUrl + "?referrer=rennozo"));
+            Device.OpenUri(new Uri(vm.FestivalChartResult.Festival.PackagesUrl + "?referrer=" + Constants.FesticketReferrerCode));
 
             // Tap tracking is skipped in debug builds so test taps are not counted.
             if (!App.IsDebugMode)
